@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace FoodJournal.Controls.Cells
+{
+    public partial class IngredientReadOnlyCell : Cell
+    {
+        public IngredientReadOnlyCell()
+        {
+            // Loads the XAML labels, which bind to Caption and Amount.
+            InitializeComponent();
+        }
+    }
+}

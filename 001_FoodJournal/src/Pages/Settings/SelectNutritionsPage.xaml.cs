@@ -1,0 +1,19 @@
+using FoodJournal.Pages.Base;
+using FoodJournal.Pages.MainPages.Journal;
+using FoodJournal.Resources;
+using FoodJournal.ViewModels.Settings;
+using Xamarin.Forms;
+
+namespace FoodJournal.Pages.Settings
+{
+    /// <summary>
+    /// Only the title is set here; selection comes from BaseSelectSingleItemPage.
+    /// </summary>
+    public class SelectNutritionsPage : BaseSelectSingleItemPage
+    {
+        public SelectNutritionsPage()
+        {
+            this.Title = AppResources.ChooseNutrition;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Xamarin.Forms;
+
+namespace FoodJournal.Pages.Weight
+{
+    public partial class WeightPage : ContentPage
+    {
+        public WeightPage()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Returning true cancels the default back pop; navigation is requested through the message
+        /// instead.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            Messages.NavigationMessage.Send(Messages.NavigationMessage.Message.NavigateToPreviousPageFromSettings, null);
+
+            return true;
+        }
+    }
+}
