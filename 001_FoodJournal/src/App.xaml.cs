@@ -284,7 +284,7 @@ namespace FoodJournal
             if (userSettings.SelectedMeals == null)
             {
                 userSettings.SelectedMeals = UserSettingsUtils.DefaultPeriods;
-                userSettings.OnboardingGoal = OnboardingGoal.HealthyEating; //Default = HealthyEating
+                userSettings.OnboardingGoal = OnboardingGoal.None; //Default = HealthyEating
                 SetDefaultUnits(userSettings);
 
                 settingsSavingNeeded = true;
@@ -325,7 +325,7 @@ namespace FoodJournal
                 userSettings.DailyGoals = new System.Collections.Generic.List<DailyGoal>();
                 // Goals follow the energy unit: a kJ user gets the metric nutrient list and kJ as
                 // the selected nutrient, and everyone else gets calories.
-                var enableKJ = userSettings.EnergyUnit == EnergyUnit.KJ;
+                var enableKJ = userSettings.EnergyUnit == EnergyUnit.Kj;
 
                 var nutritionPointsList = enableKJ ?
                     UserSettingsUtils.DefaultNutritionItemsMetric : UserSettingsUtils.DefaultNutritionItemsStandard;
@@ -516,11 +516,11 @@ namespace FoodJournal
                 Logger.Warning(e, "region", region, "SetDefaultUnits");
             }
 
-            userSettings.WeightUnit = isMetric ? WeightUnit.Kg : WeightUnit.Pounds;
-            userSettings.HeightUnit = isMetric ? HeightUnit.Cm : HeightUnit.Inch;
+            userSettings.WeightUnit = isMetric ? WeightUnit.Kilogram : WeightUnit.Pounds;
+            userSettings.HeightUnit = isMetric ? HeightUnit.Centimeter : HeightUnit.FeetAndInches;
             // Both branches give kcal, so the region never changes the energy unit.
             userSettings.EnergyUnit = isMetric ? EnergyUnit.Kcal : EnergyUnit.Kcal;
-            userSettings.PortionSizeUnit = isMetric ? PortionSizeUnit.Gram : PortionSizeUnit.Ounce;
+            userSettings.PortionSizeUnit = isMetric ? PortionSizeUnit.Gram : PortionSizeUnit.Ounces;
         }
 
         private static void SetCulture()
@@ -562,7 +562,7 @@ namespace FoodJournal
 
             // A goal of HealthyEating is treated as "onboarding not finished" and sends the user
             // to the welcome screen; any other goal opens the main navigation.
-            if (userSettings.OnboardingGoal == OnboardingGoal.HealthyEating)
+            if (userSettings.OnboardingGoal == OnboardingGoal.None)
             {
                 // isOnWelcome keeps repeated calls from rebuilding the welcome page while it is
                 // already shown.

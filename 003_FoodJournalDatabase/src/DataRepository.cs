@@ -140,7 +140,7 @@ namespace FoodJournal.Database
             select
                 new SearchResult(
                     Name: i.Name,
-                    Source: SearchSource.CommonItems,
+                    Source: SearchSource.Common,
                     Image: i.Image,
                     SourceID: null,
                     Rating: i.Rating,
@@ -171,7 +171,7 @@ namespace FoodJournal.Database
             .Select(i =>
                 new SearchResult(
                             Name: i.Name,
-                     Source: SearchSource.BuiltInDb,
+                     Source: SearchSource.Database,
                      Image: i.Image,
                      SourceID: null,
                      Rating: i.Rating,

@@ -147,7 +147,7 @@ namespace FoodJournal.Models
 		/// Special entries are never high quality and have no loader, so GetFoodItem always builds
 		/// one from the caption; their lock ID still applies.
 		/// </summary>
-		public FoodItemSearchSpecialModel(string Caption, string Image, string LockID) : base(new SearchResult(Caption, Image, QualityRating.None, null, LockID, false, false))
+		public FoodItemSearchSpecialModel(string Caption, string Image, string LockID) : base(new SearchResult(Caption, Image, QualityRating.none, null, LockID, false, false))
 		{
 		}
 	}

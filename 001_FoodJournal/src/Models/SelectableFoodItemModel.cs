@@ -95,7 +95,7 @@ namespace FoodJournal.Models
         public SelectableFoodItemAddNoteModel()
             : base(
                 new SearchResult(AppResources.Add_Note,
-                                 SearchSource.Generic,
+                                 SearchSource.System,
                                  "note"),
                 Operation: OperationType.Note)
         {}
@@ -111,7 +111,7 @@ namespace FoodJournal.Models
         public SelectableFoodItemMoreOptionsModel(int SetID)
             : base(
                 new SearchResult(AppResources.MoreOptions2,
-                                 SearchSource.Generic,
+                                 SearchSource.System,
                                  "moreoptions"),
                 Operation: OperationType.MoreOptionButton)
         {
@@ -129,7 +129,7 @@ namespace FoodJournal.Models
         public SelectableFoodItemVisionModel(int SetID)
             : base(
                 new SearchResult(AppResources.SearchResult_Vision,
-                                 SearchSource.Generic,
+                                 SearchSource.System,
                                  "vision"),
                 Operation: OperationType.Vision)
         {
@@ -145,7 +145,7 @@ namespace FoodJournal.Models
         public SelectableFoodItemSpeechModel(bool Listening)
             : base(
                 new SearchResult(Listening ? AppResources.SearchResult_Listening : AppResources.SearchResult_Speech,
-                                 SearchSource.Generic,
+                                 SearchSource.System,
                                  "microphone"),
                 Operation: OperationType.Speech)
         {}

@@ -444,7 +444,7 @@ namespace FoodJournal.PageModels
 				, StandardSurvey.Rating
 				, response =>
 				{
-					new FoodJournal.BL.UserInteraction.FeedbackService().RecordResponse(FeedbackRequestType.Rating, response);
+					new FoodJournal.BL.UserInteraction.FeedbackService().RecordResponse(FeedbackRequestType.Rate, response);
 					// The thank-you alert appears only when the survey response asks for a
 					// redirect. A null response or null action list skips it.
 					if (response?.Actions?.Contains(SurveyAction.Redirect) == true)

@@ -136,7 +136,7 @@ namespace FoodJournal.PageModels
         public static ObservableCollection<SelectableItemModel<OnboardingGoal>> MakeGoalCollection()
         {
             var collection = new ObservableCollection<SelectableItemModel<OnboardingGoal>> { 
-                new OnboardingGoalModel(OnboardingGoal.WeightLoss)
+                new OnboardingGoalModel(OnboardingGoal.LoseMaintainOrGainWeight)
                 {
                     Pages = new List<OnboardingPageModel>
                     {
@@ -147,7 +147,7 @@ namespace FoodJournal.PageModels
                         new OnboardingPageModel(AppResources.Onboarding_GoalSummary, typeof(Summary))
                     }
                 },
-                new OnboardingGoalModel(OnboardingGoal.WeightMaintenance)
+                new OnboardingGoalModel(OnboardingGoal.TrackSpecificNutritionGoals)
                 {
                     Pages = new List<OnboardingPageModel>
                     {
@@ -157,7 +157,7 @@ namespace FoodJournal.PageModels
                         new OnboardingPageModel(AppResources.Onboarding_GoalSummary, typeof(Summary))
                     }
                 },
-                new OnboardingGoalModel(OnboardingGoal.Lifestyle)
+                new OnboardingGoalModel(OnboardingGoal.JustCurious)
                 {
                     Pages = new List<OnboardingPageModel>
                     {
@@ -218,7 +218,7 @@ namespace FoodJournal.PageModels
             Session.RecordEvent("Welcome.Skip");
             if (await DisplayAlert(AppResources.Alert_AreYouSure, AppResources.Alert_ChooseGoal, AppResources.Ok, AppResources.Cancel))
             {
-                OnboardingGoalModel selectedGoal = new OnboardingGoalModel(OnboardingGoal.NotSet)
+                OnboardingGoalModel selectedGoal = new OnboardingGoalModel(OnboardingGoal.Skip)
                 {
                     Pages = new List<OnboardingPageModel>
                     {

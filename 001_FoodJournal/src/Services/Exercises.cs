@@ -111,7 +111,7 @@ namespace FoodJournal.Services
 				case ExerciseIcon.Walking:
 					formula = (mph) => { return 0.0188f * (float)Math.Pow(mph, 2) + 0.3158f * mph + 0.9895f; };
 					return formula;
-				case ExerciseIcon.Swiming:
+				case ExerciseIcon.Swimming:
 					formula = (mph) => { return 0.1532f * (float)Math.Pow(mph, 2) + 0.3667f * mph + 1; };
 					return formula;
 				default:
@@ -143,7 +143,7 @@ namespace FoodJournal.Services
 				new[]
 				{
 					new StandardOption(ExerciseWord.Slow, 10f, 18f),
-					new StandardOption(ExerciseWord.Medium, 12f, 22f),
+					new StandardOption(ExerciseWord.Moderate, 12f, 22f),
 					new StandardOption(ExerciseWord.Fast, 15f, 25f),
 					new StandardOption(ExerciseWord.VeryFast, 18f, 30f)
 				}));
@@ -159,34 +159,34 @@ namespace FoodJournal.Services
 				new[]
 				{
 					new StandardOption(ExerciseWord.Slow, 4f, 5f),
-					new StandardOption(ExerciseWord.Medium, 8f, 12.5f),
+					new StandardOption(ExerciseWord.Moderate, 8f, 12.5f),
 					new StandardOption(ExerciseWord.Fast, 12f, 20f)
 				}));
 
 
 			// Swimming
-			list.AddRange(MakeExercises(ExerciseIcon.Swiming.GetLocalizedText(), ExerciseIcon.Swiming, 2.9f,
+			list.AddRange(MakeExercises(ExerciseIcon.Swimming.GetLocalizedText(), ExerciseIcon.Swimming, 2.9f,
 				new[]
 				{
 					new StandardOption(ExerciseWord.VerySlow, 1.5f, 2.5f),
 					new StandardOption(ExerciseWord.Slow, 2f, 3f),
-					new StandardOption(ExerciseWord.Medium, 3f, 4f),
+					new StandardOption(ExerciseWord.Moderate, 3f, 4f),
 					new StandardOption(ExerciseWord.Fast, 3.5f, 5f),
 					new StandardOption(ExerciseWord.VeryFast, 4f, 6f)
 				}));
 
 			list.Add(MakeExercise(ExerciseIcon.Yoga, 3.0f));
 
-			list.Add(MakeExercise(ExerciseIcon.Biking, ExerciseWord.Bicycling_FasterThan20MPH, 2.5f));
-			list.Add(MakeExercise(ExerciseIcon.Biking, ExerciseWord.Bicycling_Faster_than15_lessthan20MPH, 2));
-			list.Add(MakeExercise(ExerciseIcon.Biking, ExerciseWord.Bicycling_Faster_than10_lessthan12MPH, 3.3f));
+			list.Add(MakeExercise(ExerciseIcon.Cycling, ExerciseWord.Bicycling_FasterThan20MPH, 2.5f));
+			list.Add(MakeExercise(ExerciseIcon.Cycling, ExerciseWord.Bicycling_Faster_than15_lessthan20MPH, 2));
+			list.Add(MakeExercise(ExerciseIcon.Cycling, ExerciseWord.Bicycling_Faster_than10_lessthan12MPH, 3.3f));
 
 			list.Add(MakeExercise(ExerciseIcon.Boxing, 5.3f));
 
 
 			// Baseball uses the AmericanFootball icon but its own title text.
 			list.Add(MakeExercise(ExerciseWord.Baseball, ExerciseIcon.AmericanFootball, ExerciseWord.Baseball_NonCompetitive, 2.3f));
-			list.Add(MakeExercise(ExerciseWord.Baseball, ExerciseIcon.AmericanFootball, ExerciseWord.Medium, 4f));
+			list.Add(MakeExercise(ExerciseWord.Baseball, ExerciseIcon.AmericanFootball, ExerciseWord.Moderate, 4f));
 			list.Add(MakeExercise(ExerciseWord.Baseball, ExerciseIcon.AmericanFootball, ExerciseWord.Baseball_College, 6f));
 
 			list.Add(MakeExercise(ExerciseIcon.Calisthenics, ExerciseWord.Calisthenics_Heavy, 5.8f));

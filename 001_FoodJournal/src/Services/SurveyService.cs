@@ -52,7 +52,7 @@ namespace FoodJournal.Services
             {
                 Key = "WantAds",
                 Text = "I want to see advertisements",
-                Action = SurveyAction.ShowAds,
+                Action = SurveyAction.SwitchToAdsOnly,
             };
 
             public static SurveyOption DetailsOption = new SurveyOptionData(SurveyData.Details);
@@ -101,9 +101,9 @@ namespace FoodJournal.Services
 
                 // This check runs on the final list, so when a listed option improves translations
                 // and that action is already selected, the e-mail field is added after it.
-                if (newOptions.Any(o => o.Action == SurveyAction.ImproveTranslations))
+                if (newOptions.Any(o => o.Action == SurveyAction.HelpWithTranslation))
                 {
-                    if (SelectedActions.Contains(SurveyAction.ImproveTranslations))
+                    if (SelectedActions.Contains(SurveyAction.HelpWithTranslation))
                     {
                         // EmailOption may be added twice if the Contact branch above also added it
                         // in the same call.
@@ -127,19 +127,19 @@ namespace FoodJournal.Services
             {
                 var survey = new SurveyModel()
                 {
-                    Key = StandardSurvey.Feedback,
+                    Key = StandardSurvey.Survey,
                     Title = GetTranslation("feedback_ImproveWhat"),
                     Options = new List<SurveyOption>() {
                         // Nothing
                         new SurveyOption() { All = true, Key = "Nothing", Text = "Nothing / I don't know", Data = SurveyData.None, Action = SurveyAction.Navigate },
-                        new SurveyOption() { All = true, Key = "Nothing.Stop", Text = "Please stop asking these questions", IsCheckMark=true, Action=SurveyAction.StopAsking },
+                        new SurveyOption() { All = true, Key = "Nothing.Stop", Text = "Please stop asking these questions", IsCheckMark=true, Action=SurveyAction.StopFeedback },
 
                         // Food DB
                         new SurveyOption() { All = true, Key = "FoodDB", Text = "The food database" },
                         new SurveyOption() { Key = "FoodDB.MoreOptions", Text = "More food options", Data = SurveyData.ProvideMultiple },
                         new SurveyOption() { Key = "FoodDB.FewerLocked", Text = "Fewer locked items" },
-                        new SurveyOption() { Key = "FoodDB.FewerLocked.Discount", Text = "I would like a discount", Action=SurveyAction.GetDiscount, Data=SurveyData.None },
-                        new SurveyOption() { Key = "FoodDB.FewerLocked.SwitchToAds", Text = "I would prefer to see advertisements instead", Action = SurveyAction.ShowAds, Data=SurveyData.None },
+                        new SurveyOption() { Key = "FoodDB.FewerLocked.Discount", Text = "I would like a discount", Action=SurveyAction.Discount, Data=SurveyData.None },
+                        new SurveyOption() { Key = "FoodDB.FewerLocked.SwitchToAds", Text = "I would prefer to see advertisements instead", Action = SurveyAction.SwitchToAdsOnly, Data=SurveyData.None },
                         new SurveyOption() { Key = "FoodDB.Servings", Text = "Better serving size information", Data = SurveyData.ProvideMultiple },
                         new SurveyOption() { Key = "FoodDB.SpecificDiet", Text = "More options for my diet; vegan, vegetarian, etc" },
                         new SurveyOption() { Key = "FoodDB.Local", Text = "More foods from where I live", Data = SurveyData.ProvideMultiple},
@@ -168,14 +168,14 @@ namespace FoodJournal.Services
                         new SurveyOption() { Key = "Bug.DataLoss", Text = "I've lost data", Action = SurveyAction.ReportBug, Data = SurveyData.Details | SurveyData.Email | SurveyData.ProvideMultiple },
                         new SurveyOption() { Key = "Bug.HangOrCrash", Text = "The app freezes, or crashes", Action = SurveyAction.ReportBug, Data = SurveyData.Details | SurveyData.Email | SurveyData.ProvideMultiple },
                         new SurveyOption() { Key = "Bug.Translations", Text = "Incorrect / hard to understand translation", Action = SurveyAction.ReportBug, Data = SurveyData.Details | SurveyData.Email | SurveyData.ProvideMultiple },
-                        new SurveyOption() { Key = "Bug.Translations.HelpTranslating", Text = "I'd like to help improve translations", Action = SurveyAction.ImproveTranslations, IsCheckMark = true },
+                        new SurveyOption() { Key = "Bug.Translations.HelpTranslating", Text = "I'd like to help improve translations", Action = SurveyAction.HelpWithTranslation, IsCheckMark = true },
                         new SurveyOption() { Key = "Bug.Other", Text = "Something else", Action = SurveyAction.ReportBug, Data = SurveyData.Details | SurveyData.Email | SurveyData.ProvideMultiple },
 
                         // Premium
                         new SurveyOption() { All = true, Key = "Premium", Text = "Subscriptions / locked features" },
                         new SurveyOption() { All = true, Key = "Premium.TooExpensive", Text = "It’s too expensive" },
-                        new SurveyOption() { All = true, Key = "Premium.TooExpensive.Discount", Text = "I would like a discount", Action=SurveyAction.GetDiscount, Data=SurveyData.None },
-                        new SurveyOption() { All = true, Key = "Premium.TooExpensive.SwitchToAds", Text = "I would prefer to see advertisements instead", Action = SurveyAction.ShowAds, Data=SurveyData.None },
+                        new SurveyOption() { All = true, Key = "Premium.TooExpensive.Discount", Text = "I would like a discount", Action=SurveyAction.Discount, Data=SurveyData.None },
+                        new SurveyOption() { All = true, Key = "Premium.TooExpensive.SwitchToAds", Text = "I would prefer to see advertisements instead", Action = SurveyAction.SwitchToAdsOnly, Data=SurveyData.None },
                         new SurveyOption() { All = true, Key = "Premium.Other", Text = "Something else", Data = SurveyData.Details | SurveyData.Email | SurveyData.ProvideMultiple },
 
                         // Features
@@ -298,7 +298,7 @@ namespace FoodJournal.Services
         /// </summary>
         public SurveyModel GetSurvey(StandardSurvey survey)
         {
-            if (survey == StandardSurvey.Feedback)
+            if (survey == StandardSurvey.Survey)
             {
                 return FeedbackSurvey.GetSurvey();
             }
@@ -314,7 +314,7 @@ namespace FoodJournal.Services
         {
             switch (action)
             {
-                case SurveyAction.GetDiscount:
+                case SurveyAction.Discount:
                     // The discount is set before the payment popup opens, so the popup reads it.
                     AppStats.CurrentDiscount = 3;
 
@@ -322,7 +322,7 @@ namespace FoodJournal.Services
                     await Task.Delay(250);
                     FoodJournal.Helpers.PaymentPopup.ShowPaymentPopup(page, false, "PerformSurveyAction", false);
                     break;
-                case SurveyAction.ShowAds:
+                case SurveyAction.SwitchToAdsOnly:
                     // The setting is saved before ApplyVariation runs, so the ads-only mode is in
                     // place when the variation is applied.
                     UserSettings.AdsOnlyMode = true;
@@ -335,13 +335,13 @@ namespace FoodJournal.Services
                     break;
                 case SurveyAction.Inform:
                     break;
-                case SurveyAction.StopAsking:
+                case SurveyAction.StopFeedback:
                     // UtcNow plus three calendar months, e.g. a call on 31 January ends on the
                     // last day of April; AddMonths caps the day at the month's end.
                     UserSettings.FeedbackDisabledTillUTC = DateTime.UtcNow.AddMonths(3);
                     BLService.Storage.SaveUserSettings();
                     break;
-                case SurveyAction.ImproveTranslations:
+                case SurveyAction.HelpWithTranslation:
                     BLService.Session.RecordEvent("About.ImproveTranslations");
                     PhoneActions.SendEmail("ImproveTranslations", page, "How can I help improve translations to my language?");
                     break;

@@ -171,7 +171,7 @@ namespace FoodJournal.BL
         public SingleIfTotal GetPeriodPropertyValue(DateTime date, Period period, NutritionPoint property)
         {
             var value = (SingleIfTotal)0;
-            if (period == Period.WorkOut)
+            if (period == Period.Exercise)
             {
                 if (property == NutritionPoint.Calories)
                 {
@@ -368,7 +368,7 @@ namespace FoodJournal.BL
                 if (!returned.Contains(item.Text.ToLower()))
                 {
                     returned.Add(item.Text.ToLower());
-                    yield return new SearchResult(item.Text, SearchSource.Recent, item.Image, item.Picture, QualityRating.Unknown, 0.0f, () => LoadRecentFoodItem(item.Text) ?? new FoodItem(item.Text));
+                    yield return new SearchResult(item.Text, SearchSource.Recent, item.Image, item.Picture, QualityRating.none, 0.0f, () => LoadRecentFoodItem(item.Text) ?? new FoodItem(item.Text));
                 }
             }
         }
@@ -419,11 +419,11 @@ namespace FoodJournal.BL
 
             foreach (Recipe recipe in SearchRecipes(terms))
             {
-                yield return new SearchResult(recipe.Text, SearchSource.Recipe, recipe.Image, recipe.Picture, QualityRating.Unknown, 0.0f, () => recipe);
+                yield return new SearchResult(recipe.Text, SearchSource.Recipes, recipe.Image, recipe.Picture, QualityRating.none, 0.0f, () => recipe);
             }
             foreach (RecentItemRow item in _recentItemData.SearchFoodItems(terms))
             {
-                yield return new SearchResult(item.Text, SearchSource.Recent, item.Image, item.Picture, QualityRating.Unknown, 0.0f, () => LoadRecentFoodItem(item.Text) ?? new FoodItem(item.Text));
+                yield return new SearchResult(item.Text, SearchSource.Recent, item.Image, item.Picture, QualityRating.none, 0.0f, () => LoadRecentFoodItem(item.Text) ?? new FoodItem(item.Text));
             }
             foreach (SearchResult r in _dataRepository.SearchFoodItems(terms))
             {

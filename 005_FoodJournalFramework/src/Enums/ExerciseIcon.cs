@@ -22,7 +22,17 @@ namespace FoodJournal.Framework.Enums
 		Light = 11,
 		Vigorous = 12,
 		Freestyle = 13,
-		Recreational = 14
+		Recreational = 14,
+		Baseball = 15,
+		Baseball_College = 16,
+		Baseball_NonCompetitive = 17,
+		Bicycling_FasterThan20MPH = 18,
+		Bicycling_Faster_than15_lessthan20MPH = 19,
+		Bicycling_Faster_than10_lessthan12MPH = 20,
+		Calisthenics_Heavy = 21,
+		Calisthenics_Moderate = 22,
+		RakingLeaves = 23,
+		Treadmill = 24
 	};
 
 	/// <summary>
@@ -47,6 +57,15 @@ namespace FoodJournal.Framework.Enums
 		Tennis = 14,
 		Walking = 15,
 		WaterAerobics = 16,
-		Yoga = 17
+		Yoga = 17,
+		AmericanFootball = 18,
+		Calisthenics = 19,
+		Carpentry = 20,
+		Fishing = 21,
+		Frisbee = 22,
+		Gardening = 23,
+		Housework = 24,
+		Lifting = 25,
+		ShootingHoops = 26
 	}
 }

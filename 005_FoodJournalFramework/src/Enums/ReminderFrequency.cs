@@ -8,6 +8,7 @@ namespace FoodJournal.Framework.Enums
 		None = 0,
 		ForEveryMeal = 1,
 		OncePerDay = 2,
-		Disabled = 3
+		Disabled = 3,
+		Custom = 4
 	}
 }

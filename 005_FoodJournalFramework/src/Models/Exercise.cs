@@ -28,12 +28,12 @@ namespace FoodJournal.Framework.Models
         {
             switch (HeightUnit)
             {
-                case HeightUnit.Centimeters:
+                case HeightUnit.Centimeter:
                     return TextKM;
 
                 default:
                 // Any unit other than Centimeters falls through to the imperial label.
-                case HeightUnit.Feet:
+                case HeightUnit.FeetAndInches:
                     return TextMPH;
             }
         }
@@ -42,11 +42,11 @@ namespace FoodJournal.Framework.Models
         {
             switch (HeightUnit)
             {
-                case HeightUnit.Centimeters:
+                case HeightUnit.Centimeter:
                     return KPH;
 
                 default:
-                case HeightUnit.Feet:
+                case HeightUnit.FeetAndInches:
                     // Divides by miles per kilometre to get km/h from MPH, so 6 mph gives about
                     // 9.66 km/h.
                     return MPH / 0.621372760122349f;

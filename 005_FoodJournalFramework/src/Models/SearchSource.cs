@@ -10,6 +10,7 @@ namespace FoodJournal.Framework.Models
         Recent,
         Recipes,
         Common,
-        Database
+        Database,
+        MachineLearning
     }
 }

@@ -5,6 +5,7 @@ namespace FoodJournal.Framework.Models
     /// </summary>
     public enum StandardSurvey
     {
-        Survey
+        Survey,
+        Rating
     }
 }

@@ -13,6 +13,12 @@ namespace FoodJournal.Framework.Models
         SwitchToAdsOnly,
         CheckLatestVersion,
         HelpWithTranslation,
-        Discount
+        Discount,
+        ContactPreference,
+        ExportPrintPreviewLink,
+        Navigate,
+        Redirect,
+        ReportBug,
+        SentEmail
     }
 }

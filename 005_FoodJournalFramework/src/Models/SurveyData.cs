@@ -17,6 +17,7 @@ namespace FoodJournal.Framework.Models
         Email = Contact,
         Inform = 4,
         Default = 5,
-        All = 7
+        All = 7,
+        ProvideMultiple = 8
     }
 }

@@ -27,8 +27,8 @@ namespace FoodJournal.Framework.Models
         }
         public string Text { get; set; }
         public bool IsCheckMark { get; set; }
-        public bool ShowProvideDetails { get { return Data.HasFlag(SurveyData.ProvideDetails); } }
-        public bool ShowCanContact { get { return Data.HasFlag(SurveyData.CanContact); } }
+        public bool ShowProvideDetails { get { return Data.HasFlag(SurveyData.Details); } }
+        public bool ShowCanContact { get { return Data.HasFlag(SurveyData.Contact); } }
         public bool ShowInformWhenFixed { get { return false; } }
         /// <summary>
         /// Matches direct children only: key "a.b.c" matches "a.b" but not "a".

@@ -149,8 +149,8 @@ namespace FoodJournal.Controls.Survey
         public bool IsSwitchSelected
         {
             // When Actions is null the row reads as off; when Option is null it looks up
-            // SurveyAction.Empty instead of the option's action.
-            get => Actions?.Contains(Option?.Action ?? SurveyAction.Empty) ?? false;
+            // SurveyAction.None instead of the option's action.
+            get => Actions?.Contains(Option?.Action ?? SurveyAction.None) ?? false;
             set
             {
                 // The early return keeps a tap from raising a change and rewriting Actions when

@@ -57,7 +57,7 @@ namespace FoodJournal.PageModels.Exercise
 					() =>
 					{
 						Session.RecordEvent("WorkoutList.AddEntry");
-						ExecuteEditEntryCommand(new EntryModelAdd(DateTime.Now.Date, Period.Workout));
+						ExecuteEditEntryCommand(new EntryModelAdd(DateTime.Now.Date, Period.Exercise));
 					});
 			}
 		}
@@ -136,7 +136,7 @@ namespace FoodJournal.PageModels.Exercise
 
 			try
 			{
-				if (periodMessage.Period == Period.Workout)
+				if (periodMessage.Period == Period.Exercise)
 					Refresh();
 				// Runs even when the Period check above has already refreshed, so a deleted
 				// workout both updates the list and returns navigation to the root.

@@ -142,8 +142,8 @@ namespace FoodJournal.PageModels.Exercise
                     Workout.Date = value;
                     if (!IsNewEntryMode)
                     {
-                        PeriodMessage.SendContentsChanged(oldDate, Period.Workout, "Workout_Moved"); // use oldDate to recalc because Moved moves it out
-                        PeriodMessage.SendContentsChanged(Workout.Date, Period.Workout, "Workout_Moved");
+                        PeriodMessage.SendContentsChanged(oldDate, Period.Exercise, "Workout_Moved"); // use oldDate to recalc because Moved moves it out
+                        PeriodMessage.SendContentsChanged(Workout.Date, Period.Exercise, "Workout_Moved");
                     }
                     // The date messages above already trigger recalculation, so the save here does
                     // not ask for a further recalc.
@@ -546,12 +546,12 @@ namespace FoodJournal.PageModels.Exercise
 		{
 			var userSettings = UserSettings;
 			//setting
-			KMToDistanceConversion = userSettings.HeightUnit == HeightUnit.Kilometer ? 1f : 0.62137276f;
-			DistanceUnit = userSettings.HeightUnit == HeightUnit.Kilometer ? AppResources.HeightUnit_Kilometer : AppResources.HeightUnit_Mile;
+			KMToDistanceConversion = userSettings.HeightUnit == HeightUnit.Centimeter ? 1f : 0.62137276f;
+			DistanceUnit = userSettings.HeightUnit == HeightUnit.Centimeter ? AppResources.HeightUnit_Kilometer : AppResources.HeightUnit_Mile;
 			SpeedUnit = string.Format(AppResources.PerHour, DistanceUnit);
-			EnergyUnit = userSettings.EnergyUnit == FoodJournal.Framework.Enums.EnergyUnit.Calories ? AppResources.NutritionPoint_Calories : AppResources.EnergyUnit_Kj;
+			EnergyUnit = userSettings.EnergyUnit == FoodJournal.Framework.Enums.EnergyUnit.Kcal ? AppResources.NutritionPoint_Calories : AppResources.EnergyUnit_Kj;
 			EnergyPerHourUnit = string.Format(AppResources.PerHour, EnergyUnit);
-			CaloriesToEnergyConversion = userSettings.EnergyUnit == FoodJournal.Framework.Enums.EnergyUnit.Calories ? 1f : 4.184f;
+			CaloriesToEnergyConversion = userSettings.EnergyUnit == FoodJournal.Framework.Enums.EnergyUnit.Kcal ? 1f : 4.184f;
 			//data
 			var weight = Storage.AllWeightMeasurements().LastOrDefault();
 			// The most recent weight entry is the one used. Without any weight entry, KG is null
@@ -584,7 +584,7 @@ namespace FoodJournal.PageModels.Exercise
         {
             Storage.UpsertWorkout(Workout);
             if (IsNewEntryMode)
-                PeriodMessage.SendContentsChanged(Workout.Date, Period.Workout, "Workout_AddNew");
+                PeriodMessage.SendContentsChanged(Workout.Date, Period.Exercise, "Workout_AddNew");
             SafePopPageModel(Workout);
         }
 
@@ -600,7 +600,7 @@ namespace FoodJournal.PageModels.Exercise
             SafePopPageModel();
             // The Workout_Deleted message makes the list pop to its root. It is sent after this
             // page has been popped.
-            PeriodMessage.SendContentsChanged(Workout.Date, Period.Workout, "Workout_Deleted");
+            PeriodMessage.SendContentsChanged(Workout.Date, Period.Exercise, "Workout_Deleted");
         }
 
 
@@ -617,7 +617,7 @@ namespace FoodJournal.PageModels.Exercise
                 return;
 
             if (RequestRecalc)
-                PeriodMessage.SendRecalcRequested(Workout.Date, Period.Workout);
+                PeriodMessage.SendRecalcRequested(Workout.Date, Period.Exercise);
 
             if (saving)
                 return;

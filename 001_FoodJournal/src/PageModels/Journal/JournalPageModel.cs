@@ -372,9 +372,9 @@ namespace FoodJournal.PageModels.Journal
                 if (workouts.Count > 0)
                 {
                     var journalDayModelItem = new JournalDayPeriodModel();
-                    var workoutTotal = Storage.GetPeriodPropertyValue(date, Period.ExerciseCalories, param);
+                    var workoutTotal = Storage.GetPeriodPropertyValue(date, Period.Exercise, param);
 
-                    journalDayModelItem.Period = Period.ExerciseCalories;
+                    journalDayModelItem.Period = Period.Exercise;
                     // Workout totals are negated because exercise burns the amount and so counts
                     // against intake.
                     journalDayModelItem.TotalAmount = -workoutTotal.Total;

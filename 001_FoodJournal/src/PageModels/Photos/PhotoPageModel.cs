@@ -23,7 +23,7 @@ namespace FoodJournal.PageModels.Photos
         #endregion
 
         #region properties
-        public ImageSource Image => PictureService.Picture(Filename, PhotoSize.Normal);
+        public ImageSource Image => PictureService.Picture(Filename, PhotoSize.Preview);
         #endregion
 
         /// <summary>

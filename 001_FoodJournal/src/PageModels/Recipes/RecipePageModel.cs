@@ -247,7 +247,7 @@ namespace FoodJournal.PageModels.Recipes
 		{
 			get
 			{
-				return PictureService.HasLargePhoto(Framework.Enums.PhotoClass.RecipePhoto, Name) || PictureService.CanTakePicture;
+				return PictureService.HasLargePhoto(Framework.Enums.PhotoClass.Recipe, Name) || PictureService.CanTakePicture;
 			}
 		}
 
@@ -266,7 +266,7 @@ namespace FoodJournal.PageModels.Recipes
 		{
 			get
 			{
-				return PictureService.HasLargePhoto(Framework.Enums.PhotoClass.RecipePhoto, Name);
+				return PictureService.HasLargePhoto(Framework.Enums.PhotoClass.Recipe, Name);
 			}
 		}
 		public bool HasNutritionImage
@@ -322,7 +322,7 @@ namespace FoodJournal.PageModels.Recipes
 				return new SafeCommand(() =>
 				{
 					Session.RecordEvent("Recipe.TakePicture", Name);
-					PictureService.TakePhoto(Name, Framework.Enums.PhotoClass.RecipePhoto, () => RequestPermissionsFromSetting(), (string name) =>
+					PictureService.TakePhoto(Name, Framework.Enums.PhotoClass.Recipe, () => RequestPermissionsFromSetting(), (string name) =>
 						{
 							SetPicture(name, true);
 						});
@@ -794,7 +794,7 @@ namespace FoodJournal.PageModels.Recipes
 					PictureService.DeletePhoto(message.Filename);
 				}
 
-				if (message.PhotoClass == Framework.Enums.PhotoClass.FoodPhoto)
+				if (message.PhotoClass == Framework.Enums.PhotoClass.Recipe)
 				{
 					if (message.IsDeleteRequest)
 					{
@@ -847,7 +847,7 @@ namespace FoodJournal.PageModels.Recipes
 
 			if (HasImage)
 			{
-				this.SafePushPageModel<PhotoPageModel>(new PhotoPageMessage(Recipe.Picture, Name, Framework.Enums.PhotoClass.RecipePhoto), false, true);
+				this.SafePushPageModel<PhotoPageModel>(new PhotoPageMessage(Recipe.Picture, Name, Framework.Enums.PhotoClass.Recipe), false, true);
 			}
 			else
 			{
@@ -863,7 +863,7 @@ namespace FoodJournal.PageModels.Recipes
 		{
 			if (photoButton.IsSelected)
 			{
-				this.SafePushPageModel<PhotoPageModel>(new PhotoPageMessage(Recipe.Picture, Name, Framework.Enums.PhotoClass.RecipePhoto), false, true);
+				this.SafePushPageModel<PhotoPageModel>(new PhotoPageMessage(Recipe.Picture, Name, Framework.Enums.PhotoClass.Recipe), false, true);
 			}
 			else
 			{
@@ -894,7 +894,7 @@ namespace FoodJournal.PageModels.Recipes
 
 			{
 				var filenames = new ObservableList<PhotoButtonModel>();
-				foreach (var filename in PictureService.EnumeratePhotos(Framework.Enums.PhotoClass.RecipePhoto, this.Name))
+				foreach (var filename in PictureService.EnumeratePhotos(Framework.Enums.PhotoClass.Recipe, this.Name))
 				{
 					// Marks the strip item that is the recipe's current main picture.
 					filenames.Add(new PhotoButtonModel(filename, Recipe.Picture == filename));

@@ -38,7 +38,7 @@ namespace FoodJournal.PageModels.Settings
 			{
 				// Without premium, every period ordered at or after Morning4 in the enum is shown
 				// locked, so the check relies on the enum order.
-				Items.Add(new SelectableItemModel<Period>(item, item.GetLocalizedText(), selectedItems.Contains(item), showLocks && item >= Period.Morning4));
+				Items.Add(new SelectableItemModel<Period>(item, item.GetLocalizedText(), selectedItems.Contains(item), showLocks && item >= Period.SnackMorning));
 			}
 		}
 	}

@@ -30,7 +30,7 @@ namespace FoodJournal.PageModels.Settings
 			var showLocks = !AppStats.IsPremium;
 			Items = new ObservableCollection<SelectableItemModel<NutritionPoint>>();
 			var existingItems = UserSettings.SelectedProperties;
-			var allItems = UserSettingsUtils.AvailableNutritionOptions(UserSettings.EnergyUnit == EnergyUnit.KJ);
+			var allItems = UserSettingsUtils.AvailableNutritionOptions(UserSettings.EnergyUnit == EnergyUnit.Kj);
 
 			// A caller-supplied list replaces the full option set and nothing is filtered out as
 			// already chosen.

@@ -843,7 +843,7 @@ namespace FoodJournal.PageModels.Settings
         void UpdateEnergyUnits()
         {
             var goals = UserSettings.DailyGoals;
-            bool toKiloJoules = UserSettings.EnergyUnit == EnergyUnit.KiloJoule;
+            bool toKiloJoules = UserSettings.EnergyUnit == EnergyUnit.Kj;
 
             // update energy goals units
             for (int i = 0; i < goals.Count; i++)

@@ -523,7 +523,7 @@ namespace FoodJournal.PageModels.Today
 
 		private void BindServingSizesCollection(bool canBeShort)
 		{
-			var isUsingMetric = UserSettings.PortionSizeUnit == PortionSizeUnit.Metric;
+			var isUsingMetric = UserSettings.PortionSizeUnit == PortionSizeUnit.Gram;
 
 			var selectedAmount = Entry.TotalAmount;
 			var service = Entry.Item.ServingSizes;

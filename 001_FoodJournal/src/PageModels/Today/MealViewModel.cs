@@ -201,8 +201,8 @@ namespace FoodJournal.PageModels.Today
 					return;
 				}
 
-				// Period.Empty in a message is treated as "all periods of this date".
-				if (periodMessage.Period == Period || periodMessage.Period == Period.Empty)
+				// Period.None in a message is treated as "all periods of this date".
+				if (periodMessage.Period == Period || periodMessage.Period == Period.None)
 				{
 					RefreshData(true, "PeriodContentsChanged");
 				}
@@ -222,7 +222,7 @@ namespace FoodJournal.PageModels.Today
 				return;
 			}
 
-			if (periodMessage.Period != Period && periodMessage.Period != Period.Empty)
+			if (periodMessage.Period != Period && periodMessage.Period != Period.None)
 			{
 				return;
 			}
@@ -264,7 +264,7 @@ namespace FoodJournal.PageModels.Today
 		public void RefreshData(bool ContentsChanged, string Context)
 		{
 			// Empty-period models hold no data to load.
-			if (Period == Period.Empty)
+			if (Period == Period.None)
 			{
 				return;
 			}
@@ -366,7 +366,7 @@ namespace FoodJournal.PageModels.Today
 
 		public async Task RefreshDataAsync(bool ContentsChanged, string Context)
 		{
-			if (Period == Period.Empty)
+			if (Period == Period.None)
 			{
 				return;
 			}

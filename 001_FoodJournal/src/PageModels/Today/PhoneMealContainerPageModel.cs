@@ -70,7 +70,7 @@ namespace FoodJournal.PageModels.Today
 
 					// Placeholder or token pages are loaded on arrival, and that swap is not
 					// animated. Real meals only move the header's selected tab.
-					if (m.Period == Period.Empty || m.IsToken)
+					if (m.Period == Period.None || m.IsToken)
 					{
 						Session.RecordTrace("PhoneMealContainer.Position", $"Position {position}");
 

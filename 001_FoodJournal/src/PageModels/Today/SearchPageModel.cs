@@ -216,7 +216,7 @@ namespace FoodJournal.PageModels.Today
             if (initData is List<Entry>)
             {
                 _ingredients = (List<Entry>)initData;
-                _period = Period.Ingredient;
+                _period = Period.None;
                 IsPeriodMode = false;
             }
             RaisePropertyChanged(nameof(PageTitle));
@@ -287,7 +287,7 @@ namespace FoodJournal.PageModels.Today
             // here.
             if (periodMessage.Date == _date)
             {
-                if (periodMessage.Period == _period || periodMessage.Period == Period.All)
+                if (periodMessage.Period == _period || periodMessage.Period == Period.None)
                 {
                     ReloadPeriodItems();
                 }
@@ -352,10 +352,10 @@ namespace FoodJournal.PageModels.Today
                 var t = await mealRepository.GetAllRecipes();
          
                 IEnumerable<SearchResult> rs = t.Select(r => new SearchResult(r.Text,
-                    SearchSource.Food,
+                    SearchSource.Recipes,
                     r.Image,
                     r.Picture,
-                    QualityRating.Unrated,
+                    QualityRating.none,
                     0.0f,
                     () => { return r; },
                     null));
@@ -473,7 +473,7 @@ namespace FoodJournal.PageModels.Today
                     // The "new item" row is always first in searchResults, so binary-search
                     // insertion keeps the lists aligned with it as a fixed head.
                     string text = string.Format("{0} {1}", searchString.Trim(), AppResources.NewItemSuffix);
-                    searchResults.Add(new SearchResult(text, SearchSource.None, null, null, QualityRating.Unrated, 0.0f, () => { return new FoodItem(searchString.Trim()); }, null, true, true));
+                    searchResults.Add(new SearchResult(text, SearchSource.System, null, null, QualityRating.none, 0.0f, () => { return new FoodItem(searchString.Trim()); }, null, true, true));
                     if (IsPeriodMode)
                     {
                         // A "new recipe" row is offered only for meals, not when picking
@@ -481,7 +481,7 @@ namespace FoodJournal.PageModels.Today
                         if (Storage.FindRecipe(searchString) == null)
                         {
                             text = string.Format("{0} {1}", searchString.Trim(), AppResources.NewRecipeSuffix);
-                            searchResults.Add(new SearchResult(text, SearchSource.None, null, null, QualityRating.Unrated, 0.0f, () => { return new Recipe(searchString.Trim()); }, null, true, true));
+                            searchResults.Add(new SearchResult(text, SearchSource.System, null, null, QualityRating.none, 0.0f, () => { return new Recipe(searchString.Trim()); }, null, true, true));
                         }
                     }
 
@@ -494,7 +494,7 @@ namespace FoodJournal.PageModels.Today
                     {
                         // The placeholder result keeps searchResults the same length as
                         // newSearchItems, which gets the more-options row at the same index.
-                        var moreOptions1 = new SearchResult(AppResources.MoreOptions2, SearchSource.None, null, null, QualityRating.Unrated, 0.0f, () => { return null; }, null, true, true);
+                        var moreOptions1 = new SearchResult(AppResources.MoreOptions2, SearchSource.System, null, null, QualityRating.none, 0.0f, () => { return null; }, null, true, true);
                         searchResults.Add(moreOptions1);
                         newSearchItems.Add(new SelectableFoodItemMoreOptionsModel());
                     }
@@ -624,7 +624,7 @@ namespace FoodJournal.PageModels.Today
                     }
 
                     SearchResult sr = new SearchResult(morefooditem.Name,
-                        SearchSource.MoreFoods,
+                        SearchSource.MoreFood,
                         morefooditem.Image,
                         null,
                         morefooditem.QualityRating,

@@ -185,7 +185,7 @@ namespace FoodJournal.PageModels.Today
             VisionDatabase.Instance.Clear();            
             if (!hasitemselected && lastframe != null)
             {
-                PictureService.SavePhotoWithoutResize("unknown", PhotoClass.Prediction, lastframe);
+                PictureService.SavePhotoWithoutResize("unknown", PhotoClass.Vision, lastframe);
                 Session.RecordMilestoneEvent("VisionSearch.Cancelled", "", "");
             }
             lastframe = null;
@@ -280,7 +280,7 @@ namespace FoodJournal.PageModels.Today
                 // Save input for Improving Algorithm
                 if (DateTime.Now > saveTimer)
                 {
-                    PictureService.SavePhotoWithoutResize("unknown", PhotoClass.Prediction, frame);
+                    PictureService.SavePhotoWithoutResize("unknown", PhotoClass.Vision, frame);
                     saveTimer = DateTime.Now.AddSeconds(5);
                 }
 
@@ -369,7 +369,7 @@ namespace FoodJournal.PageModels.Today
                             MicrophoneVisible = false;
                             IsListening = false;
                             Session.RecordEvent("VisionSearch.SpeechEntered", "Speech", new Dictionary<string, string> { { "NotNull", (result != null).ToString() }, { "Text", result ?? "unknown" } });
-                            PictureService.SavePhotoWithoutResize(result ?? "unknown", PhotoClass.Voice, capturedimage);
+                            PictureService.SavePhotoWithoutResize(result ?? "unknown", PhotoClass.Speech, capturedimage);
                             if (result != null)
                             {
                                 // The spoken text goes back to the caller in place of a chosen
@@ -394,7 +394,7 @@ namespace FoodJournal.PageModels.Today
             Entry newEntry = new Entry(_date, _period, item);
             if (lastframe != null)
             {
-                PictureService.SavePhotoWithoutResize(newEntry.Text, PhotoClass.Prediction, lastframe);
+                PictureService.SavePhotoWithoutResize(newEntry.Text, PhotoClass.Vision, lastframe);
             }
             Session.RecordEvent("VisionSearch.ItemSelected", "New Entry", new Dictionary<string, string> { { "Type", "Food" }, { "IsLocked", selectedItemModel.IsLocked.ToString() } });
 

@@ -71,7 +71,7 @@ namespace FoodJournal.BL.Sync
             // Temp files and selfies are never uploaded. They are, however, removed when the user
             // signs out.
             if (filename.Contains("tempfile")) return fordelete; // Due to the way photo picker works
-            if (filename.Contains(PhotoClass.Selfie.ToString())) return fordelete; // selfie that's no longer here
+            if (filename.Contains(PhotoClass.Profile.ToString())) return fordelete; // selfie that's no longer here
             // UserSettings is synced but kept on sign-out. AppStats is kept on sign-out too.
             if (filename.StartsWith("UserSettings")) return !fordelete;
             if (filename.StartsWith("AppStats") && fordelete) return false;
@@ -292,7 +292,7 @@ namespace FoodJournal.BL.Sync
 
                         Storage.ResetAfterLogOut();
 
-                        UserSettings.OnboardingGoal = OnboardingGoal.NotOnboarded;
+                        UserSettings.OnboardingGoal = OnboardingGoal.None;
                         Storage.SaveUserSettings();
                         DataMessage.SendLoggedInUserChanged();
 

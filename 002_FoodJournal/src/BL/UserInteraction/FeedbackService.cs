@@ -20,7 +20,7 @@ namespace FoodJournal.BL.UserInteraction
         {
             if (IsMockMode)
             {
-                return new FeedbackRequest { Type = FeedbackRequestType.None };
+                return new FeedbackRequest { Type = FeedbackRequestType.none };
             }
 
             var AppStats = BLService.AppStats;
@@ -35,7 +35,7 @@ namespace FoodJournal.BL.UserInteraction
                     {
                         // The reports reminder takes priority over everything else while both
                         // kinds of e-mail are off.
-                        return new FeedbackRequest { Type = FeedbackRequestType.RemindURLReports };
+                        return new FeedbackRequest { Type = FeedbackRequestType.EmailReports };
                     }
                 }
             }
@@ -48,7 +48,7 @@ namespace FoodJournal.BL.UserInteraction
                 {
                     if (AppStats.LastReactivateRequest < DateTime.Today.AddDays(-1))
                     {
-                        return new FeedbackRequest { Type = FeedbackRequestType.ReactivateSubscription };
+                        return new FeedbackRequest { Type = FeedbackRequestType.ExpiredReactivate };
                     }
                 }
             }
@@ -58,7 +58,7 @@ namespace FoodJournal.BL.UserInteraction
             // returned.
             if (currentState == 0)
             {
-                return new FeedbackRequest { Type = FeedbackRequestType.None };
+                return new FeedbackRequest { Type = FeedbackRequestType.none };
             }
             // We can never have feedback more than once on one particular day, so we need to check that
             var installDay = AppStats.GetDaysSinceInstall;
@@ -67,7 +67,7 @@ namespace FoodJournal.BL.UserInteraction
             // this same type has been recorded.
             // At the same time, we calculate the most recent rating.
             UserFeedback lastIteration = null;
-            var lastIterationType = FeedbackRequestType.None;
+            var lastIterationType = FeedbackRequestType.none;
             var lastRating = 0;
             var streak = 0;
             if (AppStats.Feedback != null)
@@ -82,7 +82,7 @@ namespace FoodJournal.BL.UserInteraction
                         if (lastIteration.DaySinceInstall == installDay)
                         {
                             // "None" means he has done a feedback survey already today; goodbye
-                            return new FeedbackRequest { Type = FeedbackRequestType.None };
+                            return new FeedbackRequest { Type = FeedbackRequestType.none };
                         }
                         lastIterationType = lastIteration.Type;
                         lastRating = lastIteration.Rating;
@@ -113,7 +113,7 @@ namespace FoodJournal.BL.UserInteraction
 
             if (currentState == 0)
             {
-                request.Type = FeedbackRequestType.None;
+                request.Type = FeedbackRequestType.none;
             }
             // These checks are independent ifs, so an unmatched state, premium users in state 2,
             // or a low rating in state 3, all leave Type at its default.
@@ -127,7 +127,7 @@ namespace FoodJournal.BL.UserInteraction
             }
             if (currentState == 3 && (lastRating >= 4))
             {
-                request.Type = FeedbackRequestType.Review;
+                request.Type = FeedbackRequestType.StoreReview;
             }
 
             // A repeat of the same type continues the streak; any other type starts a new streak
@@ -178,32 +178,30 @@ namespace FoodJournal.BL.UserInteraction
                         // survey, and 0 asks nothing.
                         if (rating >= 4)
                         {
-                            request.Type = FeedbackRequestType.Feedback;
+                            request.Type = FeedbackRequestType.Describe;
                         }
                         else if (rating > 0)
                         {
-                            request.Type = FeedbackRequestType.Survey1;
+                            request.Type = FeedbackRequestType.Survey;
                         }
                         break;
                     }
                 case FeedbackRequestType.Survey:
-                case FeedbackRequestType.Survey1:
                     if (response?.Actions?.Contains(SurveyAction.SentEmail) ?? false)
                     {
-                        request.Type = FeedbackRequestType.Feedback;
+                        request.Type = FeedbackRequestType.Describe;
                     }
                     break;
-                case FeedbackRequestType.Review:
-                case FeedbackRequestType.RateStore:
+                case FeedbackRequestType.StoreReview:
                 case FeedbackRequestType.Premium:
                     // We'll call it done
-                    request.Type = FeedbackRequestType.None;
+                    request.Type = FeedbackRequestType.none;
                     break;
                 // Other types get no follow-up and are not recorded.
                 default:
                     // Do not save any responses
                     save = false;
-                    request.Type = FeedbackRequestType.None;
+                    request.Type = FeedbackRequestType.none;
                     break;
             }
             if (save)

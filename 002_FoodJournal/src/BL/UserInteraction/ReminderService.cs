@@ -32,7 +32,7 @@ namespace FoodJournal.BL.UserInteraction
                 if (!settings.IsRemindersRequested)
                 {
                     // We don't need to ask in this case; we've already asked and we haven't enabled them
-                    if (settings.ReminderFrequency == Framework.Enums.ReminderFrequency.Never || settings.ReminderFrequency == Framework.Enums.ReminderFrequency.Custom)
+                    if (settings.ReminderFrequency == Framework.Enums.ReminderFrequency.Disabled || settings.ReminderFrequency == Framework.Enums.ReminderFrequency.Custom)
                     {
                         return true;
                     }

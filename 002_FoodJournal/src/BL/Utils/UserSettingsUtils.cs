@@ -18,7 +18,7 @@ namespace FoodJournal.BL.Utils
         /// Lazily built once and kept; this order is the canonical display order that SortPeriods
         /// relies on.
         /// </summary>
-        public static List<Period> AllPeriods => allPeriods ?? (allPeriods = new List<Period> { Period.Breakfast, Period.AM, Period.Lunch, Period.PM, Period.Afternoon, Period.Dinner, Period.Evening, Period.MidnightSnack, Period.Snack });
+        public static List<Period> AllPeriods => allPeriods ?? (allPeriods = new List<Period> { Period.Breakfast, Period.SnackMorning, Period.Lunch, Period.SnackEarlyAfternoon, Period.SnackAfternoon, Period.Dinner, Period.SnackEvening, Period.SnackMidnight, Period.Snack });
         /// <summary>
         /// A fresh list on each read, so callers may modify it without touching the defaults.
         /// </summary>
@@ -82,11 +82,11 @@ namespace FoodJournal.BL.Utils
         public static Period GetCurrentPeriod(this List<Period> periodList, DateTime time)
         {
             // Before 06:00, MidnightSnack wins when it is enabled.
-            if (periodList.Contains(Period.MidnightSnack))
+            if (periodList.Contains(Period.SnackMidnight))
             {
                 if (time.Hour < 6)
                 {
-                    return Period.MidnightSnack;
+                    return Period.SnackMidnight;
                 }
                 if (time.Hour < 6 && periodList.Contains(Period.Snack))
                 {
@@ -95,7 +95,7 @@ namespace FoodJournal.BL.Utils
             }
             // With AM enabled, Breakfast runs until 10:00 and AM until 12:00; without AM,
             // Breakfast runs until 11:00.
-            if (periodList.Contains(Period.AM))
+            if (periodList.Contains(Period.SnackMorning))
             {
                 if (time.Hour < 10 && periodList.Contains(Period.Breakfast))
                 {
@@ -103,7 +103,7 @@ namespace FoodJournal.BL.Utils
                 }
                 if (time.Hour < 12)
                 {
-                    return Period.AM;
+                    return Period.SnackMorning;
                 }
             }
             else if (time.Hour < 11 && periodList.Contains(Period.Breakfast))
@@ -112,7 +112,7 @@ namespace FoodJournal.BL.Utils
             }
             // With PM enabled, Lunch runs until 13:00 and PM until 15:00; without PM, Lunch runs
             // until 14:00.
-            if (periodList.Contains(Period.PM))
+            if (periodList.Contains(Period.SnackEarlyAfternoon))
             {
                 if (time.Hour < 13 && periodList.Contains(Period.Lunch))
                 {
@@ -120,7 +120,7 @@ namespace FoodJournal.BL.Utils
                 }
                 if (time.Hour < 15)
                 {
-                    return Period.PM;
+                    return Period.SnackEarlyAfternoon;
                 }
             }
             else if (time.Hour < 14 && periodList.Contains(Period.Lunch))
@@ -128,11 +128,11 @@ namespace FoodJournal.BL.Utils
                 return Period.Lunch;
             }
             // Afternoon, or Snack when Afternoon is off, covers the time until 17:00.
-            if (periodList.Contains(Period.Afternoon))
+            if (periodList.Contains(Period.SnackAfternoon))
             {
                 if (time.Hour < 17)
                 {
-                    return Period.Afternoon;
+                    return Period.SnackAfternoon;
                 }
             }
             else if (time.Hour < 17 && periodList.Contains(Period.Snack))
@@ -141,7 +141,7 @@ namespace FoodJournal.BL.Utils
             }
             // With Evening enabled, Dinner runs until 20:00 and Evening until 22:00; without
             // Evening, Dinner runs until 21:00.
-            if (periodList.Contains(Period.Evening))
+            if (periodList.Contains(Period.SnackEvening))
             {
                 if (time.Hour < 20 && periodList.Contains(Period.Dinner))
                 {
@@ -149,7 +149,7 @@ namespace FoodJournal.BL.Utils
                 }
                 if (time.Hour < 22)
                 {
-                    return Period.Evening;
+                    return Period.SnackEvening;
                 }
             }
             else if (time.Hour < 21 && periodList.Contains(Period.Dinner))
@@ -158,15 +158,15 @@ namespace FoodJournal.BL.Utils
             }
             // Late hours, or hours not claimed by any enabled period, fall to MidnightSnack, then
             // Snack, then Unspecified.
-            if (periodList.Contains(Period.MidnightSnack))
+            if (periodList.Contains(Period.SnackMidnight))
             {
-                return Period.MidnightSnack;
+                return Period.SnackMidnight;
             }
             if (periodList.Contains(Period.Snack))
             {
                 return Period.Snack;
             }
-            return Period.Unspecified;
+            return Period.None;
         }
 
         /// <summary>

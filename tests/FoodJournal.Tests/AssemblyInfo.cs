@@ -1,0 +1,2 @@
+// The app keeps its services and Xamarin.Forms state in statics, so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
