@@ -139,15 +139,15 @@ namespace FoodJournal.Database
             from i in db.GetCommonItems(mealtime).Take(limit)
             select
                 new SearchResult(
-                    Name: i.Name,
-                    Source: SearchSource.Common,
-                    Image: i.Image,
-                    SourceID: null,
-                    Rating: i.Rating,
-                    Rank: 0,
-                    Item: () => db.ItemFromIndexRecord(i),
-                    LockID: GetLockID(i.Name, i.LockID),
-                    HighConfidence: true
+                    text: i.Name,
+                    source: SearchSource.Common,
+                    image: i.Image,
+                    picture: null,
+                    qualityrating: i.Rating,
+                    rank: 0,
+                    load: () => db.ItemFromIndexRecord(i),
+                    lockID: GetLockID(i.Name, i.LockID),
+                    isNew: false
                 );
             return results;
         }
@@ -170,15 +170,15 @@ namespace FoodJournal.Database
             db.Find(terms.Tokens, limit)
             .Select(i =>
                 new SearchResult(
-                            Name: i.Name,
-                     Source: SearchSource.Database,
-                     Image: i.Image,
-                     SourceID: null,
-                     Rating: i.Rating,
-                     Rank: i.Rank,
-                    Item: () => db.ItemFromIndexRecord(i),
-                    LockID: GetLockID(i.Name, i.LockID),
-                     HighConfidence: true   // trust our own database more
+                            text: i.Name,
+                     source: SearchSource.Database,
+                     image: i.Image,
+                     picture: null,
+                     qualityrating: i.Rating,
+                     rank: i.Rank,
+                    load: () => db.ItemFromIndexRecord(i),
+                    lockID: GetLockID(i.Name, i.LockID),
+                     isNew: false
             ))
             .OrderByDescending(sr => sr.GetAccuracyScoreHigherIsBetter(terms))
             .Take(limit2);
@@ -326,9 +326,7 @@ namespace FoodJournal.Database
                 item.Nutrition.Read(serializer.Read("Properties"));
                 item.ServingSizes.Read(serializer.Read("ServingSizes"));
                 item.SourceID = serializer.Read("SourceID");
-                // This overwrites nothing on the entry. The key "Image" is also read into
-                // entry.Image above, because both values are stored under the same key.
-                item.Image = serializer.Read("Image");
+                item.Image = serializer.Read("ItemImage") ?? serializer.Read("Image");
             }
             entry.Item = item;
         }
@@ -353,13 +351,11 @@ namespace FoodJournal.Database
             }
             else
             {
-                // Writes "Image" a second time on the same node, after entry.Image. Which value is
-                // kept depends on how Serializer handles a repeated key.
                 serializer
                     .Write("ServingSizes", i.ServingSizes.ToStorageString())
                     .Write("Properties", i.Nutrition.ToStorageString())
                     .Write("SourceID", i.SourceID)
-                    .Write("Image", i.Image);
+                    .Write("ItemImage", i.Image);
             }
         }
 

@@ -68,7 +68,7 @@ namespace FoodJournal.Database.V3
         FoodDatabase(bool requirefull)
         {
             var session = IOCContainer.Resolve<ISessionService>();
-            session.RecordTrace("FoodDatabase.ctor", ftrace: true);
+            session.RecordTrace("FoodDatabase.ctor", offUI: true);
             try
             {
                 DB = GetDBCulture();
@@ -126,7 +126,7 @@ namespace FoodJournal.Database.V3
                 Logger.Warning(ex, ".ctor");
             }
             IsFullDB = IsFullDB && IsValid;
-            session.RecordTrace("FoodDatabase.ctor D", ftrace: true);
+            session.RecordTrace("FoodDatabase.ctor D", offUI: true);
         }
         public bool IsValid;
 

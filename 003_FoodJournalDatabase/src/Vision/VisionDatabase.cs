@@ -121,7 +121,6 @@ namespace FoodJournal.Database.Vision
                     int subheaderstart = vdata.IndexOf(RECORDDELIMIT, headerstart);
                     fullNutritionKeys = vdata.Substring(headerstart, subheaderstart - headerstart)
                         .Split('|');
-                    fullNutritionKeys = "PR|TF|TC|EC|ET|WA|CE|EK|CS|CF|CA|FE|MG|PH|PO|SO|ZN|CU|MN|SE|VA|VE|VD|VC|B1|B2|B3|B5|B6|B9|BT|CI|VK|X1|CH|FT|FS|FM|FP|CN|Other Carbs".Split('|');
                 }
             } catch (Exception ex)
             {

@@ -7,7 +7,11 @@ namespace FoodJournal.Framework.Interfaces
 	{
 		T ReadDataContract<T>(string container, string documentType, string documentId) where T : class;
 		void WriteDataContract<T>(string container, string documentType, string documentId, T items);
-		string Read(string container, string day, string documentId);
+		string Read(string container, string documentType, string documentId);
+		/// <summary>
+		/// Reads a legacy container file; null when there is none.
+		/// </summary>
+		string Read(string container);
 		void Write(string container, string documentType, string documentId, string xml);
 		void DeleteDocument(string documentType, string documentId);
         /// <summary>

@@ -16,7 +16,7 @@ namespace FoodJournal.Framework.Models
         public bool IsNew;
         public Func<FoodItem> Load;
         private float accuracyScore;
-        public SearchResult(string text, SearchSource source, string image, string picture, QualityRating qualityrating, float rank, Func<FoodItem> load, string lockID, bool isNew, bool AtTop = false)
+        public SearchResult(string text, SearchSource source, string image, string picture = null, QualityRating qualityrating = QualityRating.none, float rank = 0, Func<FoodItem> load = null, string lockID = null, bool isNew = false, bool AtTop = false)
         {
             this.Text = text;
             this.Source = source;
