@@ -5,6 +5,16 @@ namespace FoodJournal
 {
     public partial class App
     {
+        /// <summary>
+        /// Called right after InitializeComponent, so MenuPage.xaml and AppNavigation find both
+        /// templates in the application resources.
+        /// </summary>
+        private void AddMenuPageTemplates()
+        {
+            Resources["MenuPageTemplate"] = CreateVerticalLineTemplate();
+            Resources["UWPMenuPageTemplate"] = CreateDayHeaderTemplate();
+        }
+
         private ControlTemplate CreateVerticalLineTemplate()
         {
             return new ControlTemplate(() =>

@@ -70,6 +70,7 @@ namespace FoodJournal
             userSettingsRepository = IOCContainer.Resolve<IUserSettingsRepository>();
 
             InitializeComponent();
+            AddMenuPageTemplates();
             InitGlobalPlatformStyles();
 
             var loadingIndicator = new ActivityIndicatorView {
@@ -100,7 +101,7 @@ namespace FoodJournal
             base.OnSleep();
             Session.RecordTrace("App.OnSleep");
             Session.SaveLog();
-            SyncService.Sync();
+            SyncService.Sync(true);
         }
 
         protected override void OnResume()
@@ -152,7 +153,7 @@ namespace FoodJournal
             }
 
             styleEntry.Setters.Add(new Setter {
-                Property = Entry.FontSizeProperty,
+                Property = Xamarin.Forms.Entry.FontSizeProperty,
                 Value = Resources["CommonFontSize"]
             });
 
@@ -473,7 +474,7 @@ namespace FoodJournal
                 Session.StartSession();
             });
 
-            DeferredAction.Register("Update Reminders", ReminderService.UpdateReminders);
+            DeferredAction.Register("Update Reminders", () => ReminderService.UpdateReminders());
 
             if (!String.IsNullOrEmpty(SingleMilestone))
                 DeferredAction.Register("Single Milestone", () => Session.RecordMilestoneEvent(

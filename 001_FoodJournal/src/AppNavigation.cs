@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using FoodJournal.Extensions;
 using FoodJournal.Framework;
-using FoodJournal.Framework.Extensions;
 using FoodJournal.Framework.Interfaces;
 using FoodJournal.Framework.Logging;
 using FoodJournal.Framework.Models;
@@ -120,7 +119,7 @@ namespace FoodJournal
             this.isTablet = IsTablet;
             this.OnNavigated = OnNavigated;
             Messages.NavigationMessage.Subscribe(this, Messages.NavigationMessage.Message.NavigateHome, NavigateHome);
-            Messages.NavigationMessage.Subscribe(this, Messages.NavigationMessage.Message.MenuItemSelected, MenuItemSelected);
+            Messages.NavigationMessage.Subscribe(this, Messages.NavigationMessage.Message.SelectMenuItem, MenuItemSelected);
             Messages.NavigationMessage.Subscribe(this, Messages.NavigationMessage.Message.NavigateToAbout, NavigateToAbout);
         
 

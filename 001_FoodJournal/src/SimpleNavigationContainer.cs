@@ -20,7 +20,7 @@ namespace FoodJournal
 		public SimpleNavigationContainer(Page page, string RootTitle) : base(page)
 		{
 			this.RootTitle = RootTitle;
-			NavigationMessage.Subscribe (this, NavigationMessage.Message.NavigateToPage, MenuItemSelected);
+			NavigationMessage.Subscribe (this, NavigationMessage.Message.SelectMenuItem, MenuItemSelected);
 			this.BarBackgroundColor = Color.White;
 		}
 

@@ -3,6 +3,7 @@ using System;
 using FoodJournal.Framework.Logging;
 using FoodJournal.Framework.Enums;
 using FoodJournal.Framework.Utils;
+using FoodJournal.Extensions;
 
 namespace FoodJournal.Helpers
 {

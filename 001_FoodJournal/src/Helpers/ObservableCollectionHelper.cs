@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using FoodJournal.Framework;
-using FoodJournal.Framework.Extensions;
 using FoodJournal.Framework.Logging;
 using FoodJournal.Framework.Interfaces;
 

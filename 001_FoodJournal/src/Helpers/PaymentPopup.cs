@@ -9,7 +9,6 @@ using FoodJournal.Framework.Models;
 using FoodJournal.Messages;
 using FoodJournal.PageModels;
 using FoodJournal.PageModels.Base;
-using FoodJournal.PageModels.Sub;
 using FoodJournal.Resources;
 using System;
 using System.Threading.Tasks;
@@ -90,7 +89,7 @@ namespace FoodJournal.Helpers
             }
             else
             {
-                NavigationMessage.Send(NavigationMessage.Message.OpenDetailPage, AppNavigation.AboutMenu);
+                NavigationMessage.Send(NavigationMessage.Message.NavigateToAbout, AppNavigation.AboutMenu);
             }
         }
 
@@ -125,7 +124,7 @@ namespace FoodJournal.Helpers
                     InterstitialAdsService.Instance.ShowRewardedVideo(OnApproved);
                     break;
                 case LockResponse.Info:
-                    NavigationMessage.Send(NavigationMessage.Message.OpenDetailPage, AppNavigation.AboutMenu);
+                    NavigationMessage.Send(NavigationMessage.Message.NavigateToAbout, AppNavigation.AboutMenu);
                     break;
                 case LockResponse.OfferFreeTrial:
                     await ShowStartFreeTrialDialog(page, Source, false);

@@ -1,7 +1,6 @@
 using FoodJournal.BL;
 using FoodJournal.Controls;
 using FoodJournal.Framework;
-using FoodJournal.Framework.Extensions;
 using FoodJournal.Framework.Interfaces;
 using FoodJournal.Framework.Logging;
 using FoodJournal.PageModels;

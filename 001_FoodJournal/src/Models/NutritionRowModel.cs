@@ -25,10 +25,10 @@ namespace FoodJournal.Models
         public NutritionRowModel(NutritionPoint property,
                                  float? per100Gram,
                                  float? displayGrams,
-                                 System.Action<NutritionRowModel> Per100GramChanged,
-                                 bool IsLocked,
-                                 bool IsPending, 
-                                 System.Action<NutritionRowModel> LockedItemTappedCommand)
+                                 System.Action<NutritionRowModel> Per100GramChanged = null,
+                                 bool IsLocked = false,
+                                 bool IsPending = false, 
+                                 System.Action<NutritionRowModel> LockedItemTappedCommand = null)
         {
             this.Property = property;
             this.Per100Gram = per100Gram;

@@ -2,6 +2,7 @@ using FoodJournal.Framework.Models;
 using Xamarin.Forms;
 using FoodJournal.Helpers;
 using FoodJournal.Framework.Enums;
+using FoodJournal.Extensions;
 
 namespace FoodJournal.Models
 {

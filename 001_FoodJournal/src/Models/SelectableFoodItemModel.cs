@@ -108,7 +108,7 @@ namespace FoodJournal.Models
     {
         public int SetID;
 
-        public SelectableFoodItemMoreOptionsModel(int SetID)
+        public SelectableFoodItemMoreOptionsModel(int SetID = 0)
             : base(
                 new SearchResult(AppResources.MoreOptions2,
                                  SearchSource.System,
@@ -126,7 +126,7 @@ namespace FoodJournal.Models
     {
         public int SetID;
 
-        public SelectableFoodItemVisionModel(int SetID)
+        public SelectableFoodItemVisionModel(int SetID = 0)
             : base(
                 new SearchResult(AppResources.SearchResult_Vision,
                                  SearchSource.System,

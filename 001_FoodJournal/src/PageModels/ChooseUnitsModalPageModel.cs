@@ -1,6 +1,5 @@
 using System.Windows.Input;
 using FoodJournal.Framework.Enums;
-using FoodJournal.Framework.Models.Interfaces;
 using FoodJournal.Framework.Models;
 using FoodJournal.Helpers;
 using FoodJournal.MvvmHelpers;

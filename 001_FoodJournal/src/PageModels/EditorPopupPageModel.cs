@@ -27,6 +27,7 @@ namespace FoodJournal.PageModels
             }
         }
         string _Title;
+        public bool TitleVisible => !string.IsNullOrEmpty(Title);
 
         public string Message
         {
@@ -58,7 +59,7 @@ namespace FoodJournal.PageModels
 
         public event EventHandler<string> DialogDismissed;
 
-        public EditorPopupPageModel(string Title, string Message)
+        public EditorPopupPageModel(string Title, string Message = null)
         {
             this.Title = Title;
             this.Message = Message;

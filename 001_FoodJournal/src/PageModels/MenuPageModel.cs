@@ -104,7 +104,7 @@ namespace FoodJournal.PageModels
 						() =>
 						{
 							Session.RecordEvent("Menu.HeaderTapped");
-							NavigationMessage.Send(NavigationMessage.Message.NavigateToPage, AppNavigation.SettingsMenu);
+							NavigationMessage.Send(NavigationMessage.Message.SelectMenuItem, AppNavigation.SettingsMenu);
 						});
 			}
 		}
@@ -116,7 +116,7 @@ namespace FoodJournal.PageModels
 						(item) =>
 						{
 							Session.RecordEvent("Menu.OpenDetail");
-							NavigationMessage.Send(NavigationMessage.Message.NavigateToPage, item);
+							NavigationMessage.Send(NavigationMessage.Message.SelectMenuItem, item);
 						});
 			}
 		}

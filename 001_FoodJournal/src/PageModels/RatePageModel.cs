@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using FoodJournal.MvvmHelpers;
 using FoodJournal.PageModels.Base;
+using FoodJournal.Extensions;
 using FoodJournal.Resources;
 
 namespace FoodJournal.PageModels

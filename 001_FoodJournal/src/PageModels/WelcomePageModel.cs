@@ -109,12 +109,12 @@ namespace FoodJournal.PageModels
             base.Subscribe();
             // Raises the sign-in properties when the logged-in name changes, so the screen updates
             // while it is visible.
-            DataMessage.Subscribe(this, DataMessage.Message.LoggedInNameChanged, LoggedInUserChanged); // triggers UI updates even if we're displayed
+            DataMessage.Subscribe(this, DataMessage.Message.LoggedInUserChanged, LoggedInUserChanged); // triggers UI updates even if we're displayed
         }
         protected override void Unsubscribe()
         {
             base.Unsubscribe();
-            DataMessage.Unsubscribe(this, DataMessage.Message.LoggedInNameChanged);
+            DataMessage.Unsubscribe(this, DataMessage.Message.LoggedInUserChanged);
         }
         /// <summary>
         /// The three sign-in properties are computed from AppStats, so they only refresh when

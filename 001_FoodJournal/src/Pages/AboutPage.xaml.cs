@@ -13,7 +13,7 @@ namespace FoodJournal.Pages
         protected override bool OnBackButtonPressed()
         {
             // Going back is left to the navigation message handler.
-            Messages.NavigationMessage.Send(Messages.NavigationMessage.Message.GoBack, null);
+            Messages.NavigationMessage.Send(Messages.NavigationMessage.Message.NavigateHome, null);
 
             // Returning true marks the press handled, so the platform's default back navigation is
             // skipped.

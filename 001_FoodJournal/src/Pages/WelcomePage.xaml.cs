@@ -21,8 +21,6 @@ namespace FoodJournal.Pages
         {
             InitializeComponent();
 
-            BindingContext = new WelcomePageModel();
-
             // Positions change after layout and after Frame1 is measured, so the transport
             // distance is recomputed on both.
             LayoutChanged += Frame1_MeasureInvalidated;
@@ -40,9 +38,9 @@ namespace FoodJournal.Pages
             // This gives the welcome animation time to start before the view changes.
             await Task.Delay(200);
 
-            if (((WelcomePageModel)BindingContext).View == WelcomePageModel.Views.Welcome)
+            if (((WelcomePageModel)BindingContext).View == 0)
             {
-                ((WelcomePageModel)BindingContext).View = WelcomePageModel.Views.GetStarted;
+                ((WelcomePageModel)BindingContext).View = 1;
             }
 
             //

@@ -62,7 +62,7 @@ namespace FoodJournal.Services
                 // The milestone value is the number of days since the last sync, as a fractional
                 // number, for example 1.5 for 36 hours.
                 Session.RecordMilestoneEvent("Manual Sync", DateTime.Now.Subtract(AppStats.LastSync).TotalDays.ToString(), "");
-                if (await SyncService.SyncTask())
+                if (await SyncService.SyncTask(false))
                 {
                     action.Complete(OnSuccess);
                 }
@@ -184,7 +184,7 @@ namespace FoodJournal.Services
             var action = new LongRunningAction("ValidateLoginPin", page, AppResources.SignIn_SigningIn);
             action.RunWithRetry(async () =>
             {
-                SignInService.ValidatePinInResponse result = (await SyncService.SyncTask() ?
+                SignInService.ValidatePinInResponse result = (await SyncService.SyncTask(false) ?
                     SignInService.ValidatePinInResponse.OK : SignInService.ValidatePinInResponse.Unknown);
 
                 if (result == SignInService.ValidatePinInResponse.OK)
@@ -195,7 +195,7 @@ namespace FoodJournal.Services
                 if (result == SignInService.ValidatePinInResponse.OK)
                 {
                     var now = DateTime.Now;
-                    await SyncService.SyncTask();
+                    await SyncService.SyncTask(false);
                     // The duration in milliseconds covers only the post-login sync, because now is
                     // taken just before it.
                     Session.RecordMilestoneEvent("Log-in Sync", UserSettings.OnboardingGoal.ToString(), DateTime.Now.Subtract(now).TotalMilliseconds.ToString());
@@ -236,7 +236,7 @@ namespace FoodJournal.Services
             var action = new LongRunningAction("SignOut", page, AppResources.SignIn_SigningOut);
             action.RunWithRetry(async () =>
             {
-                bool bWorked = await SyncService.SyncTask();
+                bool bWorked = await SyncService.SyncTask(false);
                 if (bWorked)
                 {
                     bWorked = await SignInService.LogOut(DeleteAccount);
@@ -244,7 +244,7 @@ namespace FoodJournal.Services
 
                 if (bWorked)
                 {
-                    await SyncService.SyncTask();
+                    await SyncService.SyncTask(false);
                     action.Complete(OnSuccess);
                 }
                 else

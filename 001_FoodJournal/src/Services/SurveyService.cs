@@ -1,5 +1,4 @@
 using FoodJournal.BL;
-using FoodJournal.BL.Model;
 using FoodJournal.BL.Monetization;
 using FoodJournal.Framework.Models;
 using FoodJournal.Interfaces;
@@ -12,9 +11,10 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using FoodJournal.Pages;
-using FoodJournal.Framework.Resx;
 using Xamarin.Forms.Xaml;
 using FoodJournal.Helpers;
+using FoodJournal.Controls;
+using FoodJournal.PageModels;
 
 namespace FoodJournal.Services
 {
@@ -265,6 +265,14 @@ namespace FoodJournal.Services
 
         public void ShowStandardSurvey(BasePageModel pagemodel, StandardSurvey standardSurvey, Action<SurveyResponse> onSurveyCompleted)
         {
+            // The rating is asked with the star popup; its response carries the stars chosen.
+            if (standardSurvey == StandardSurvey.Rating)
+            {
+                var rate = new RatePageModel();
+                rate.CloseDialogPressed += (sender, e) => onSurveyCompleted(new SurveyResponse { LastRating = rate.Rating });
+                pagemodel.CoreMethods.ShowPopup<RatePopup>(pagemodel, rate);
+                return;
+            }
             var survey = GetSurvey(standardSurvey);
             if (survey != null)
             {
@@ -293,8 +301,7 @@ namespace FoodJournal.Services
         }
 
         /// <summary>
-        /// Only the Feedback survey is defined; every other value returns null, and
-        /// ShowStandardSurvey then shows nothing and never calls its callback.
+        /// Only the Feedback survey is defined; every other value returns null.
         /// </summary>
         public SurveyModel GetSurvey(StandardSurvey survey)
         {

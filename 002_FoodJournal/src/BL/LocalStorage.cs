@@ -9,7 +9,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using Plugin.Connectivity;
 using FoodJournal.Framework.Structs;
 using FoodJournal.Messages;
 

@@ -39,7 +39,7 @@ namespace FoodJournal.Services
                 // Premium users get every goal; others skip goals whose nutrition point is a
                 // locking one.
                 bool canLock = !AppStats.IsPremium;
-                var url = string.Format("{0}/emailreport", "https://api.journalhost.example/api");
+                var url = ServerCall.ServerUrl(string.Format("{0}/emailreport", "https://api.journalhost.example/api"));
                 var data = new EmailReportData();
                 var platform = IOCContainer.Resolve<IPlatform>();
                 var culture = IOCContainer.Resolve<ILocalize>().GetCurrentCultureInfo().Name;

@@ -78,11 +78,6 @@ namespace CarouselView.FormsPlugin.Abstractions
 }
 namespace FoodJournal.Controls
 {
-    public interface IFSlider
-    {
-        void RaiseTouchUp();
-        void RaiseScrollChanged();
-    }
     public enum FloatingActionButtonSize
     {
         Normal,
@@ -130,7 +125,7 @@ namespace FoodJournal.Controls.Graph
         /// Largest comes back through an out parameter next to the per-text bounds, so callers get
         /// the widest label in one call.
         /// </summary>
-        Xamarin.Forms.Rect[] GetTextBounds(string[] texts, out Xamarin.Forms.Rect Largest);
+        FoodJournal.Controls.Graph.Rect[] GetTextBounds(string[] texts, out FoodJournal.Controls.Graph.Rect Largest);
         void DrawText(string text, int x, int y);
         void FillRect(int x1, int y1, int x2, int y2, Xamarin.Forms.Color color);
         void FillCircle(int x, int y, int w, Xamarin.Forms.Color color);
@@ -140,9 +135,9 @@ namespace FoodJournal.Controls.Graph
         /// <summary>
         /// StartClip and EndClip go in pairs; drawing between them is limited to cliprect.
         /// </summary>
-        void StartClip(Xamarin.Forms.Rect cliprect);
+        void StartClip(FoodJournal.Controls.Graph.Rect cliprect);
         void EndClip();
-        Xamarin.Forms.Rect GetBounds();
+        FoodJournal.Controls.Graph.Rect GetBounds();
     }
 }
 namespace FoodJournal.Interfaces

@@ -29,43 +29,43 @@ namespace FoodJournal.Controls.Animations
 				start: animationView.TranslationX + Movement,
 				end: animationView.TranslationX,
 				easing: Easing.CubicIn,
-				start_time: 0,
-				end_time: 0.15
+				beginAt: 0,
+				finishAt: 0.15
 			);
 			a.WithConcurrent(f => animationView.TranslationX = f,
 				start: animationView.TranslationX - Movement,
 				end: animationView.TranslationX,
 				easing: Easing.CubicInOut,
-				start_time: 0.15,
-				end_time: 0.3
+				beginAt: 0.15,
+				finishAt: 0.3
 			);
 			a.WithConcurrent(f => animationView.TranslationX = f,
 				start: animationView.TranslationX + Movement,
 				end: animationView.TranslationX,
 				easing: Easing.CubicInOut,
-				start_time: 0.3,
-				end_time: 0.45
+				beginAt: 0.3,
+				finishAt: 0.45
 			);
 			a.WithConcurrent(f => animationView.TranslationX = f,
 				start: animationView.TranslationX - Movement,
 				end: animationView.TranslationX,
 				easing: Easing.CubicInOut,
-				start_time: 0.45,
-				end_time: 0.6
+				beginAt: 0.45,
+				finishAt: 0.6
 			);
 			a.WithConcurrent(f => animationView.TranslationX = f,
 				start: animationView.TranslationX + Movement,
 				end: animationView.TranslationX,
 				easing: Easing.CubicInOut,
-				start_time: 0.6,
-				end_time: 0.75
+				beginAt: 0.6,
+				finishAt: 0.75
 			);
 			a.WithConcurrent(f => animationView.TranslationX = f,
 				start: animationView.TranslationX - Movement,
 				end: animationView.TranslationX,
 				easing: Easing.CubicOut,
-				start_time: 0.75,
-				end_time: 0.9
+				beginAt: 0.75,
+				finishAt: 0.9
 			);
 
 			// Rate is the milliseconds between frames, so 16 gives roughly 60 frames a second.

@@ -234,7 +234,7 @@ namespace FoodJournal.Controls.Cells
             {
                 // A tap on the header, or on the Android/Windows footer, opens the day at the AM
                 // period. The cast assumes a JournalDayModel is bound.
-                SelectJournalDayCommand.Execute(new Tuple<DateTime, Period>(date, Period.SnackMorning));
+                SelectJournalDayCommand.Execute(new Tuple<DateTime, Period>(date, Period.Breakfast));
             }
         }
     }

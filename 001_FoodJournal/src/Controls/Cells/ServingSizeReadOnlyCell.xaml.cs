@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FoodJournal.Controls.Cells
 {
-    [XamlFilePath("Controls/Cells/ServingSizeReadOnlyCell.xaml")]
     public partial class ServingSizeReadOnlyCell : BaseRemovableCell
     {
         public override event EventHandler<object> PrimaryEventRaised;

@@ -289,7 +289,7 @@ namespace FoodJournal.Controls.Survey
                 // Email-flagged data options use the shared email field, and all other data
                 // options use the shared free-text editor. Both come from the XAML, so they hold
                 // their text across steps.
-                if (((SurveyOptionData)option).Data.HasFlag(ReportDataType.Email))
+                if (((SurveyOptionData)option).Data.HasFlag(SurveyData.Email))
                     return email;
                 return editor;
             }

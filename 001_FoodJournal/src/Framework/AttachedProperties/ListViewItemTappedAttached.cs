@@ -9,12 +9,12 @@ namespace FoodJournal.Framework.AttachedProperties
 		public static readonly BindableProperty CommandProperty =
 			BindableProperty.CreateAttached("Command", typeof(ICommand), typeof(ListView), null, propertyChanged: OnItemTappedChanged);
 
-		public static ICommand GetItemTapped(BindableObject bindable)
+		public static ICommand GetCommand(BindableObject bindable)
 		{
 			return (ICommand)bindable.GetValue(CommandProperty);
 		}
 
-		public static void SetItemTapped(BindableObject bindable, ICommand value)
+		public static void SetCommand(BindableObject bindable, ICommand value)
 		{
 			bindable.SetValue(CommandProperty, value);
 		}
@@ -55,7 +55,7 @@ namespace FoodJournal.Framework.AttachedProperties
 			ListView view = sender as ListView;
 			// Selection is cleared before the command runs.
 			view.SelectedItem = null;
-			ICommand command = GetItemTapped(view);
+			ICommand command = GetCommand(view);
 
 			if (command != null && command.CanExecute(item))
 			{

@@ -9,7 +9,6 @@ using FoodJournal.Framework.Models;
 using FoodJournal.Framework.Performance;
 using FoodJournal.Messages;
 using FoodJournal.MvvmHelpers;
-using FoodJournal.Utils;
 using FreshMvvm;
 using Plugin.Permissions;
 using Xamarin.Forms;
@@ -102,14 +101,14 @@ namespace FoodJournal.PageModels.Base
         {
             MessagingCenter.Subscribe<StoreInfo, Boolean>(this, StoreInfo.PremiumChanged, (a, b) => OnPremiumChanged(b));
 
-            DataMessage.Subscribe(this, DataMessage.Message.PageShouldRefreshGeneral, OnDataFileChanged);
+            DataMessage.Subscribe(this, DataMessage.Message.DataFileChanged, OnDataFileChanged);
         }
 
         protected virtual void Unsubscribe()
         {
             MessagingCenter.Unsubscribe<StoreInfo, Boolean>(this, StoreInfo.PremiumChanged);
 
-            DataMessage.Unsubscribe(this, DataMessage.Message.PageShouldRefreshGeneral);
+            DataMessage.Unsubscribe(this, DataMessage.Message.DataFileChanged);
         }
 
 
@@ -163,12 +162,12 @@ namespace FoodJournal.PageModels.Base
         /// Both pop and push set modal to false before navigating, so callers always get a
         /// non-modal pop or push.
         /// </summary>
-        protected async void SafePopPageModel(object data, bool modal, bool animate = true)
+        protected async void SafePopPageModel(object returnedData = null, bool modal = false, bool animate = true)
         {
             try
             {
                 modal = false;
-                await CoreMethods.PopPageModel(data, modal, animate);
+                await CoreMethods.PopPageModel(returnedData, modal, animate);
             }
             catch (Exception ex)
             {
@@ -193,7 +192,7 @@ namespace FoodJournal.PageModels.Base
             }
         }
 
-        protected virtual async void SafePushPageModel<TPageModel>(object data, bool modal = false, bool animate = true) where TPageModel : FreshBasePageModel
+        protected virtual async void SafePushPageModel<TPageModel>(object data = null, bool modal = false, bool animate = true) where TPageModel : FreshBasePageModel
         {
 
             try

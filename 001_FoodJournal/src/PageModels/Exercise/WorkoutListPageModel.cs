@@ -119,7 +119,7 @@ namespace FoodJournal.PageModels.Exercise
 
 			try
 			{
-				if (dataMessage.File == DataMessage.DataFile.UserSettings)
+				if (dataMessage.File == DataMessage.DataFile.Settings)
 					Refresh();
 				if (dataMessage.File == DataMessage.DataFile.Workouts)
 					Refresh();
@@ -164,7 +164,7 @@ namespace FoodJournal.PageModels.Exercise
 
 			if (model is EntryModelAd)
 			{
-				PaymentPopup.ShowPaymentPopup(this, type: "WorkoutAd");
+				PaymentPopup.ShowPaymentPopup(this, "WorkoutAd");
 			}
 
 			if (model is EntryModelAdd || model is EntryModelNothingSelected)

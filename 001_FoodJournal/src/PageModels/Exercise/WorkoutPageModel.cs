@@ -55,7 +55,7 @@ namespace FoodJournal.PageModels.Exercise
                 RaisePropertyChanged(nameof(EnergyPerHour));
                 RaisePropertyChanged(nameof(EnergyPerHourText));
                 RaisePropertyChanged(nameof(Energy));
-                RaisePropertyChanged(nameof(СalibrateScaleCommand));
+                RaisePropertyChanged(nameof(CalibrateScaleCommand));
                 RaisePropertyChanged(nameof(Scale));
                 RaisePropertyChanged(nameof(Note));
                 RaisePropertyChanged(nameof(DoneCommand));
@@ -202,7 +202,7 @@ namespace FoodJournal.PageModels.Exercise
                 if (Minutes == value)
                     return;
                 SetMinutes(value);
-                ExecuteСalibrateScaleCommand();
+                ExecuteCalibrateScaleCommand();
                 RaisePropertyChanged(nameof(Scale));
                 RaisePropertyChanged(nameof(Workout.Minutes));
             }
@@ -405,15 +405,15 @@ namespace FoodJournal.PageModels.Exercise
             }
         }
 
-		public ICommand СalibrateScaleCommand
+		public ICommand CalibrateScaleCommand
         {
             get
             {
-                return new SafeCommand(ExecuteСalibrateScaleCommand);
+                return new SafeCommand(ExecuteCalibrateScaleCommand);
             }
         }
 
-        private void ExecuteСalibrateScaleCommand()
+        private void ExecuteCalibrateScaleCommand()
         {
 			Session.RecordEvent("Workout.CalibrateScale");
 
@@ -558,7 +558,7 @@ namespace FoodJournal.PageModels.Exercise
 			// and no calories are computed.
 			ShowWeightError = weight == null;
 			KG = weight?.Weight;
-            ExecuteСalibrateScaleCommand();
+            ExecuteCalibrateScaleCommand();
         }
 
         /// <summary>

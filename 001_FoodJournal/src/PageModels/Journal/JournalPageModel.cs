@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using FoodJournal.Framework;
 using FoodJournal.Framework.Enums;
 using FoodJournal.BL.UserInteraction;
 using FoodJournal.Framework.Logging;
@@ -86,9 +87,9 @@ namespace FoodJournal.PageModels.Journal
         /// </summary>
         public bool IsNutritionTitlesSectionVisible => NutritionsTitles.Count > 1;
 
-        ObservableRangeCollection<JournalDayModel> _journalItems;
+        ObservableList<JournalDayModel> _journalItems;
 
-        public ObservableRangeCollection<JournalDayModel> JournalItems
+        public ObservableList<JournalDayModel> JournalItems
         {
             get => _journalItems;
             set
@@ -131,7 +132,7 @@ namespace FoodJournal.PageModels.Journal
 
             base.OnDataFileChanged(dataMessage);
 
-            if (dataMessage.File == DataMessage.DataFile.UserSettings)
+            if (dataMessage.File == DataMessage.DataFile.Settings)
             {
                 InitSegmentControl();
             }
@@ -156,7 +157,7 @@ namespace FoodJournal.PageModels.Journal
         {
             base.ViewIsAppearing(sender, e);
 
-            InterstitialAdsService.Instance.ShowInterstitial();
+            InterstitialAdsService.Instance.ShowInterstitial(false);
         }
         #endregion
 
@@ -170,7 +171,7 @@ namespace FoodJournal.PageModels.Journal
             // possibly still null.
             var item = LoadDayModel(new JournalDayModel(this, _selectedProperty, DateTime.Today));
             if (item != null)
-                JournalItems = new ObservableRangeCollection<JournalDayModel>
+                JournalItems = new ObservableList<JournalDayModel>
                 {
                     item
                 };
@@ -272,9 +273,9 @@ namespace FoodJournal.PageModels.Journal
         {
             // LockVideoMode opens the send page without premium, as premium does.
             if (AppStats.IsPremium || StaticSettings.LockVideoMode)
-                this.SafePushPageModel<SendJournalPageModel>(date);
+                this.SafePushPageModel<SendJournalEmailPageModel>(date);
             else
-                PaymentPopup.ShowStartFreeTrialDialog(this, "JournalExpiredDate");
+                PaymentPopup.ShowStartFreeTrialDialog(this, "JournalExpiredDate", true);
         }
 
         void ExecuteSelectJournalDayCommand(Tuple<DateTime, Period> tuple)
@@ -287,7 +288,7 @@ namespace FoodJournal.PageModels.Journal
             if (period == Period.None)
                 period = UserSettingsUtils.GetCurrentPeriod(UserSettings.SelectedMeals, DateTime.Now);
 
-            NavigationMessage.Send(NavigationMessage.Message.JournalSelected);
+            NavigationMessage.Send(NavigationMessage.Message.NavigateHome);
             PeriodMessage.SendDisplayRequested(date.Date, period);
         }
 
@@ -314,7 +315,7 @@ namespace FoodJournal.PageModels.Journal
 
             // Every shown day is rebuilt with the new nutrient, keeping the same dates in the same
             // order.
-            var list = new ObservableRangeCollection<JournalDayModel>();
+            var list = new ObservableList<JournalDayModel>();
             foreach (var model in JournalItems)
                 list.Add(LoadDayModel(new JournalDayModel(this, _selectedProperty, model.Date)));
             

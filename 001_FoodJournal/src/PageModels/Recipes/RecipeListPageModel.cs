@@ -94,7 +94,7 @@ namespace FoodJournal.PageModels.Recipes
         {
             base.ViewIsAppearing(sender, e);
 
-            InterstitialAdsService.Instance.ShowInterstitial();
+            InterstitialAdsService.Instance.ShowInterstitial(false);
 
             ShowAddButton = true;
             Refresh();
@@ -149,6 +149,8 @@ namespace FoodJournal.PageModels.Recipes
 
                 i++;
             }
+
+            RaisePropertyChanged(nameof(HasEntries));
         }
 
         public Tuple<Type, object> GetDefaultDetailPageModelTypeAndData()

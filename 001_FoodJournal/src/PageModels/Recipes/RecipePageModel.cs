@@ -462,8 +462,7 @@ namespace FoodJournal.PageModels.Recipes
 				Session.RecordEvent("Recipe.AddIngredient");
 
 				return this.SafePushPageModelCommand<PageModels.Today.SearchPageModel>(
-					(() => Ingredients.Select(i => i.Entry).ToList()),
-					notifyPageOnClosed: true, notifyPageOnPushed: true);
+					(() => Ingredients.Select(i => i.Entry).ToList()));
 			}
 		}
 
@@ -473,7 +472,7 @@ namespace FoodJournal.PageModels.Recipes
 			{
 				Session.RecordEvent("Recipe.EditIngredient");
 
-				return this.SafePushPageModelCommand<IngredientModel, FoodItemPageModel>(i => new TransportEntryModel(i.Entry, false, false), notifyPageOnClosed: true, notifyPageOnPushed: true);
+				return this.SafePushPageModelCommand<IngredientModel, FoodItemPageModel>(i => new TransportEntryModel(i.Entry, false, false));
 			}
 		}
 
@@ -772,7 +771,7 @@ namespace FoodJournal.PageModels.Recipes
 		{
 			Session.RecordEvent("Recipe.Done");
 			Storage.UpsertRecipe(Recipe);
-			DataMessage.Send(DataMessage.Message.Saved, DataMessage.DataFile.Recipe);
+			DataMessage.Send(DataMessage.Message.DataFileChanged, DataMessage.DataFile.Recipes, false);
 			// A new recipe returns itself to the caller; an edited one returns true. The bool
 			// result is handled in ReverseInit as "entries changed".
 			SafePopPageModel(returnedData: IsNewRecipeMode ? Recipe : (object)true, animate: true, modal: true);
@@ -1094,7 +1093,7 @@ namespace FoodJournal.PageModels.Recipes
 			}
 
 			Storage.DeleteRecipe(Recipe);
-			DataMessage.Send(DataMessage.Message.Saved, DataMessage.DataFile.Recipe);
+			DataMessage.Send(DataMessage.Message.DataFileChanged, DataMessage.DataFile.Recipes, false);
 			SafePopPageModel(null, animate: true, modal: true);
 		}
 
@@ -1112,7 +1111,7 @@ namespace FoodJournal.PageModels.Recipes
 				return;
 			}
 
-			DataMessage.Send(DataMessage.Message.Saved, DataMessage.DataFile.Recipe);
+			DataMessage.Send(DataMessage.Message.DataFileChanged, DataMessage.DataFile.Recipes, false);
 
 			// While a save is waiting or running, further calls return here; the pending save will
 			// write whatever state the recipe has by then.
@@ -1134,7 +1133,7 @@ namespace FoodJournal.PageModels.Recipes
 
 				// Sent again after the write so listeners see the stored state, not only the edit
 				// announced before the delay.
-				DataMessage.Send(DataMessage.Message.Saved, DataMessage.DataFile.Recipe);
+				DataMessage.Send(DataMessage.Message.DataFileChanged, DataMessage.DataFile.Recipes, false);
 			}
 			finally
 			{

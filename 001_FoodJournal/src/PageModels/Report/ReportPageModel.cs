@@ -37,7 +37,7 @@ namespace FoodJournal.PageModels.Report
         {
             base.ViewIsAppearing(sender, e);
             LoadData();
-            InterstitialAdsService.Instance.ShowInterstitial();
+            InterstitialAdsService.Instance.ShowInterstitial(false);
         }
 
         private void LoadData()

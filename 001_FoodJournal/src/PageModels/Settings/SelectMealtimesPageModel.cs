@@ -5,7 +5,6 @@ using FoodJournal.Models;
 using System.Linq;
 using FoodJournal.Helpers;
 using FoodJournal.PageModels.Base;
-using FoodJournal.ValueConverters.Localizations;
 using FoodJournal.BL.Utils;
 using Xamarin.Forms;
 

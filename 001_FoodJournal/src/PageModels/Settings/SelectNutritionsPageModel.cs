@@ -5,7 +5,6 @@ using FoodJournal.Framework.Enums;
 using FoodJournal.Framework.Models;
 using FoodJournal.Models;
 using FoodJournal.PageModels.Base;
-using FoodJournal.ValueConverters.Localizations;
 using Xamarin.Forms;
 using System.Linq;
 using FoodJournal.BL.Utils;

@@ -2,7 +2,6 @@ using FoodJournal.Framework.Enums;
 using FoodJournal.Helpers;
 using FoodJournal.Models;
 using FoodJournal.PageModels.Base;
-using FreshTinyIoC;
 using Xamarin.Forms;
 
 namespace FoodJournal.PageModels.Settings

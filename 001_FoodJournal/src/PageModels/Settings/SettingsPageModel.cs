@@ -197,7 +197,7 @@ namespace FoodJournal.PageModels.Settings
                 return
                     new SafeCommand(() =>
                     {
-                        Session.RecordEvent("Settings.TakePhoto", new Dictionary<string, string> { { "HasProfilePicture", HasProfilePicture.ToString() }, { "IsSignedIn", IsSignedIn.ToString() } });
+                        Session.RecordEvent("Settings.TakePhoto", null, new Dictionary<string, string> { { "HasProfilePicture", HasProfilePicture.ToString() }, { "IsSignedIn", IsSignedIn.ToString() } });
                         PictureService.TakeProfilePicture(RequestPermissionsFromSetting);
                     });
             }
@@ -611,7 +611,7 @@ namespace FoodJournal.PageModels.Settings
 
             MessagingCenter.Subscribe<PictureService>(this, "ProfilePictureChanged", ProfilePictureChanged);
 
-            DataMessage.Subscribe(this, DataMessage.Message.SetLoggedInUser, LoggedInUserChanged);
+            DataMessage.Subscribe(this, DataMessage.Message.LoggedInUserChanged, LoggedInUserChanged);
         }
 
 
@@ -621,7 +621,7 @@ namespace FoodJournal.PageModels.Settings
 
             MessagingCenter.Unsubscribe<PictureService>(this, "ProfilePictureChanged");
 
-            DataMessage.Unsubscribe(this, DataMessage.Message.SetLoggedInUser);
+            DataMessage.Unsubscribe(this, DataMessage.Message.LoggedInUserChanged);
         }
 
         public override void Init(object initData)
@@ -961,7 +961,7 @@ namespace FoodJournal.PageModels.Settings
             Session.RecordTrace("Settings.SaveChanges");
 
             Storage.SaveUserSettings();
-            DataMessage.Send(DataMessage.Message.DataChanged, DataMessage.DataFile.Settings, false);
+            DataMessage.Send(DataMessage.Message.DataFileChanged, DataMessage.DataFile.Settings, false);
         }
 
         /// <summary>

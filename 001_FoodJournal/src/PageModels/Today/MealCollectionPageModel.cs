@@ -191,7 +191,7 @@ namespace FoodJournal.PageModels.Today
 				// Only changes to the data file drop the cached headers and meals. The day is
 				// reloaded here only when the change came from a sync, and otherwise it reloads on
 				// the next appearance, when Periods is empty.
-				if (dataMessage.File != DataMessage.DataFile.Data)
+				if (dataMessage.File != DataMessage.DataFile.Settings)
 					return;
 				foreach (var model in Headers)
 					model.ReleaseResources();

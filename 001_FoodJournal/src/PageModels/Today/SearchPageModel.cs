@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using FoodJournal.BL.Server;
 using FoodJournal.BL.UserInteraction;
-using FoodJournal.Classes;
-using FoodJournal.Constants;
 using FoodJournal.Controls;
 using FoodJournal.Controls.Cells;
 using FoodJournal.Framework;
@@ -26,11 +24,11 @@ using FoodJournal.Services;
 using FreshMvvm;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Forms;
-using FoodJournal.PageModels.Extras;
 using FoodJournal.PageModels.Recipes;
 using FoodJournal.BL.Pictures;
 using FoodJournal.Extensions;
 using FoodJournal.BL.Store;
+using Entry = FoodJournal.Framework.Models.Entry;
 using FoodJournal.BL.Database;
 
 namespace FoodJournal.PageModels.Today

@@ -11,8 +11,6 @@ using FoodJournal.PageModels.Base;
 using FoodJournal.MvvmHelpers;
 using FoodJournal.Framework.Models;
 using FoodJournal.Framework.Enums;
-using FoodJournal.BL.Dialog;
-using FoodJournal.BL.Language;
 using FoodJournal.BL.Pictures;
 using FoodJournal.Helpers;
 using FoodJournal.Resources;
@@ -22,7 +20,6 @@ using FoodJournal.Database.Vision;
 using FoodJournal.Database;
 using static FoodJournal.Resources.AppResources;
 using FoodJournal.BL;
-using FoodJournal.Models.BarCodes;
 using Plugin.Messaging;
 using Plugin.Share;
 using Plugin.Share.Abstractions;
@@ -118,9 +115,8 @@ namespace FoodJournal.PageModels.Today
         public override void Init(object initData)
         {
             Session.RecordTrace("VisionSearch.Init");
-            if (initData is DatePeriod)
+            if (initData is DatePeriod p)
             {
-                var p = initData as DatePeriod;
                 _date = p.Date;
                 _period = p.Period;
             }
@@ -135,7 +131,7 @@ namespace FoodJournal.PageModels.Today
         {
             // A child page's result is handed straight back to this page's caller, so this page
             // closes itself instead of being shown again.
-            SafePopPageModel(returnedData, reverseAnimation: true);
+            SafePopPageModel(returnedData, animate: true);
         }
 
         DateTime startTimer, saveTimer;
@@ -289,7 +285,7 @@ namespace FoodJournal.PageModels.Today
                 {
                     // Elapsed time is rounded to the nearest 500 ms for the event. For example,
                     // 1740 ms is reported as "1500".
-                    Session.RecordEvent("VisionSearch.FirstResults", new Dictionary<string, string> { { "MS", (Math.Round(DateTime.Now.Subtract(startTimer).TotalMilliseconds / 500) * 500).ToString("0") }, { "Count", searchResults.Count.ToString() } });
+                    Session.RecordEvent("VisionSearch.FirstResults", null, new Dictionary<string, string> { { "MS", (Math.Round(DateTime.Now.Subtract(startTimer).TotalMilliseconds / 500) * 500).ToString("0") }, { "Count", searchResults.Count.ToString() } });
                     SearchResults = new ObservableCollection<SelectableFoodItemModel>(searchItems);
                     HasSearchResults = SearchResults?.Any() == true;
                 }
@@ -374,7 +370,7 @@ namespace FoodJournal.PageModels.Today
                             {
                                 // The spoken text goes back to the caller in place of a chosen
                                 // item. A null result closes nothing.
-                                SafePopPageModel(result, reverseAnimation: true);
+                                SafePopPageModel(result, animate: true);
                             }
                         }
                     });
@@ -423,9 +419,8 @@ namespace FoodJournal.PageModels.Today
 
                 return;
             }
-            // Opens the new, unsaved entry in edit mode. Its result comes back through
-            // ReverseInit.
-            SafePushPageModel<FoodItemPageModel>(new TransportEntryModel(newEntry, editing: true, isnew: true), animate: true);
+            // Opens the new, unsaved meal entry in edit mode; Done there adds it to the meal.
+            SafePushPageModel<FoodItemPageModel>(new TransportEntryModel(newEntry, true, true), animate: true);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace FoodJournal.PageModels.Weight
             base.OnDataFileChanged(dataMessage);
             // Only weight and user data changes affect this page; user data can include the weight
             // unit.
-            if (dataMessage.File != DataMessage.DataFile.WEIGHT && dataMessage.File != DataMessage.DataFile.USER) return;
+            if (dataMessage.File != DataMessage.DataFile.Weight && dataMessage.File != DataMessage.DataFile.Settings) return;
             Refresh();
         }
 

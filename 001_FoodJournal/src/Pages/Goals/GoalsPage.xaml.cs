@@ -12,7 +12,7 @@ namespace FoodJournal.Pages.Goals
 
         protected override bool OnBackButtonPressed()
         {
-            Messages.NavigationMessage.Send(Messages.NavigationMessage.Message.BackParam, null);
+            Messages.NavigationMessage.Send(Messages.NavigationMessage.Message.NavigateHome, null);
             // Returning true blocks the default back navigation, so only the sent message
             // navigates.
             return true;

@@ -14,7 +14,7 @@ namespace FoodJournal.Pages.Recipes
 
         protected override bool OnBackButtonPressed()
         {
-            NavigationMessage.Send(NavigationMessage.Message.ClosePicker);
+            NavigationMessage.Send(NavigationMessage.Message.NavigateHome);
 
             // Returning true consumes the press, so the platform never pops this page itself.
             return true;

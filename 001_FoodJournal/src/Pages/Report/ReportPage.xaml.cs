@@ -1,7 +1,6 @@
 using FoodJournal.Messages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FoodJournal.Controls.Graph.Views;
 
 namespace FoodJournal.Pages.Report
 {
@@ -14,9 +13,9 @@ namespace FoodJournal.Pages.Report
 
         protected override bool OnBackButtonPressed()
         {
-            NavigationMessage.Send(NavigationMessage.Message.BackClicked);
+            NavigationMessage.Send(NavigationMessage.Message.NavigateHome);
             // Returning true cancels the platform's own pop, so back navigation is left to whoever
-            // handles BackClicked.
+            // handles NavigateHome.
             return true;
         }
 	}

@@ -1,7 +1,5 @@
 using FoodJournal.Pages.Base;
-using FoodJournal.Pages.MainPages.Journal;
 using FoodJournal.Resources;
-using FoodJournal.ViewModels.Settings;
 using Xamarin.Forms;
 
 namespace FoodJournal.Pages.Settings

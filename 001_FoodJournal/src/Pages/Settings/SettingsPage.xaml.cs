@@ -16,7 +16,7 @@ namespace FoodJournal.Pages.Settings {
         }
 
         protected override bool OnBackButtonPressed() {
-            FoodJournal.Messages.NavigationMessage.Send(FoodJournal.Messages.NavigationMessage.Message.Back, null);
+            FoodJournal.Messages.NavigationMessage.Send(FoodJournal.Messages.NavigationMessage.Message.NavigateHome, null);
             // Returning true suppresses the default back navigation.
             return true;
         }

@@ -15,7 +15,7 @@ namespace FoodJournal.Pages.Weight
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            Messages.NavigationMessage.Send(Messages.NavigationMessage.Message.NavigateToPreviousPageFromSettings, null);
+            Messages.NavigationMessage.Send(Messages.NavigationMessage.Message.NavigateHome, null);
 
             return true;
         }

@@ -112,6 +112,7 @@ namespace FoodJournal.BL.Database
                     var status = await ServerCall.GetConnectionStatusReport();
                     Session.RecordMilestoneEvent("FoodDbService.DownloadDb Invalid",
                         $"FullNeeded {FullDBNeeded}, Status {status}, Tries {appStats.FailedDBRequests}", "");
+                    return false;
                 }
                 return true;
             }

@@ -55,7 +55,7 @@ namespace FoodJournal.BL.Database
                 // Both the folder and the base name come from VisionDatabase, and the ".vdb"
                 // extension is added here.
                 var vdb = VisionDatabase.GetDBFilename();
-                var filename = Path.Combine(vdb.path, vdb.file + ".vdb");
+                var filename = Path.Combine(vdb.dbFolder, vdb.dbFile + ".vdb");
 
                 // See what is already there, and if valid (if so we are good)
                 if (VisionDatabase.Load())
@@ -78,7 +78,7 @@ namespace FoodJournal.BL.Database
 
                 // Download the file there
                 const string remoteServer = "https://food-db.example";
-                var ok = await ServerCall.DownloadFile($"{remoteServer}/db/vision/{vdb.file}.vdb", filename, true);
+                var ok = await ServerCall.DownloadFile($"{remoteServer}/db/vision/{vdb.dbFile}.vdb", filename, true);
                 if (!ok)
                 {
                     // Each failure raises FailedVisionRequests by 1. Five failures in a row, with
@@ -99,7 +99,7 @@ namespace FoodJournal.BL.Database
                     // Only a copy that loads after download resets the count, which makes
                     // Supported true again if the other conditions hold.
                     appStats.FailedVisionRequests = 0;
-                    appStats.InstalledDBVersion = 3;
+                    appStats.InstalledVisionVersion = 3;
                     Storage.SaveAppStats();
                 }
                 else

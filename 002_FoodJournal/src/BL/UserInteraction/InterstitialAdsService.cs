@@ -49,8 +49,8 @@ namespace FoodJournal.BL.UserInteraction
             if (DateTime.Now > LastShown.AddSeconds(MinSecondsBetweenAds))
             {
                 LastShown = DateTime.Now;
-                if (forunlock) AdvertisementService.ShowInterstitial(true, () => MessageService.SendOnUIThread(instance, InterstitialShown));
-                else AdvertisementService.ShowInterstitial(false, () => MessageService.SendOnUIThread(instance, InterstitialShown));
+                if (forunlock) AdvertisementService.ShowInterstitial(true, () => MessageService.SendOnUIThread(instance, InterstitialShown, false));
+                else AdvertisementService.ShowInterstitial(false, () => MessageService.SendOnUIThread(instance, InterstitialShown, false));
             }
             else Session.RecordMilestoneEvent("Interstitial Suppressed", forunlock.ToString());
         }
