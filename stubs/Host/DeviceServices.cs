@@ -61,7 +61,10 @@ namespace FoodJournal.Host
     {
         public string GetLocaleInfo() => CultureInfo.CurrentUICulture.Name;
         public string GetCurrentRegion() => RegionInfo.CurrentRegion.Name;
-        public CultureInfo GetCurrentCultureInfo() => CultureInfo.CurrentUICulture;
+        /// <summary>
+        /// The machine's culture; a device always has a named one, so the invariant culture counts as English.
+        /// </summary>
+        public CultureInfo GetCurrentCultureInfo() => CultureInfo.CurrentUICulture.Name == "" ? CultureInfo.GetCultureInfo("en") : CultureInfo.CurrentUICulture;
         public void SetLocale(CultureInfo ci)
         {
             CultureInfo.CurrentCulture = ci;

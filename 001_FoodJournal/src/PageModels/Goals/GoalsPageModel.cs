@@ -49,6 +49,11 @@ namespace FoodJournal.PageModels.Goals
 
         public ICommand RemoveDailyTargetCommand => new SafeCommand<NutritionRowModel>(ExecuteRemoveDailyTargetCommand);
 
+        public override void Init(object initData)
+        {
+            DailyTargetList = MakeDailyTargetList(UserSettings);
+        }
+
         /// <summary>
         /// Another goal may have been chosen while this page was hidden, so everything is read again.
         /// </summary>
