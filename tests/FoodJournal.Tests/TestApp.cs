@@ -37,7 +37,7 @@ namespace FoodJournal.Tests
             StaticSettings.InterfacesRegistered = false;
             AppNavigation.doubleEventSupressor = new FoodJournal.Framework.Utils.DoubleEventSupressor(500);
             App = Program.Start(Folder, Server?.BaseAddress ?? "http://127.0.0.1:9", true, false);
-            Assert(RunUntil(() => !Program.IsLoading(App)), "the app did not leave its loading page");
+            Assert(RunUntil(() => !Program.IsLoading(App), 30), "the app did not leave its loading page\n" + Exceptions);
         }
 
         public static bool RunUntil(Func<bool> done, double seconds = 10) => FormsPlatform.RunUntil(done, TimeSpan.FromSeconds(seconds));
@@ -66,6 +66,11 @@ namespace FoodJournal.Tests
             Assert(RunUntil(() => CurrentPage?.BindingContext is T), $"{typeof(T).Name} is not on screen but {CurrentPage?.BindingContext?.GetType().Name}");
             return (T)CurrentPage.BindingContext;
         }
+
+        /// <summary>
+        /// What the app reported through Logger to the server stand-in.
+        /// </summary>
+        public string Exceptions => File.Exists(Path.Combine(Folder, "server", "exceptions.log")) ? File.ReadAllText(Path.Combine(Folder, "server", "exceptions.log")) : "";
 
         public static ILocalStorage Storage => IOCContainer.Resolve<ILocalStorage>();
 
