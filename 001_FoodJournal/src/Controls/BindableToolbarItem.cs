@@ -33,10 +33,14 @@ namespace FoodJournal.Controls
             if (page == null)
                 return;
 
-            if (!IsVisible)
-                page.ToolbarItems.Remove(this);
-            else if (!page.ToolbarItems.Contains(this))
-                page.ToolbarItems.Add(this);
+            // Deferred: the page walks its ToolbarItems while it hands them a new binding context.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (!IsVisible)
+                    page.ToolbarItems.Remove(this);
+                else if (!page.ToolbarItems.Contains(this))
+                    page.ToolbarItems.Add(this);
+            });
         }
     }
 }

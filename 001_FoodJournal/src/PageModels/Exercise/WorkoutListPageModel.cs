@@ -177,7 +177,7 @@ namespace FoodJournal.PageModels.Exercise
 		{
 			// Limits the workout count before de-duplicating dates, so several workouts on one day
 			// use up several of the MaxWorkouts slots and fewer than 40 days may be listed.
-			var dates = Storage.AllWorkouts().Take(MaxWorkouts).Select(w => w.Date).Distinct().OrderByDescending(d => d).ToList();
+			var dates = Storage.AllWorkouts().Reverse().Take(MaxWorkouts).Select(w => w.Date).Distinct().OrderByDescending(d => d).ToList();
 
 			// Drops day views whose date is no longer present before the merge below, so the index
 			// walk only has to insert new days and refresh the ones that stay.
