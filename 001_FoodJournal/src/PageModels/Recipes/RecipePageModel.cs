@@ -138,9 +138,8 @@ namespace FoodJournal.PageModels.Recipes
 					// Clearing the field makes the getter fall back to Recipe.Yield, which now
 					// holds the parsed value.
 					yield = null;
-					this.RaisePropertyChanged(nameof(this.Yield));
-
 					Recipe.Yield = amount;
+					this.RaisePropertyChanged(nameof(this.Yield));
 				}
 				else
 				{

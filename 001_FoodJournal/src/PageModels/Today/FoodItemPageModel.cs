@@ -604,8 +604,7 @@ namespace FoodJournal.PageModels.Today
 			var amountChanged = Entry.SetAmountAndScale(model.Amount, model.TotalScale);
 
 			// Read before the IsSelected flags are changed below, so in the else branch this holds
-			// the previous selection. That previous selection is what gets assigned to
-			// SelectedServingSize.
+			// the previous selection.
 			var selectedModel = GetSelectedServingSize();
 			if (selectedModel == model) {
 				// When the chosen size stays the same but its amount changed, the other rows are
@@ -621,7 +620,7 @@ namespace FoodJournal.PageModels.Today
 				foreach (var m in ServingSizesList) {
 					m.IsSelected = m == model;
 				}
-				SelectedServingSize = selectedModel;
+				SelectedServingSize = model;
 			}
 
 			RefreshNutritionDisplayGrams();
@@ -778,10 +777,11 @@ namespace FoodJournal.PageModels.Today
 		public void OnBackButtonPressed()
 		{
 			Session.RecordEvent($"FoodItem.{nameof(OnBackButtonPressed)}");
-			PictureService.CancelTempPicture(Entry);
 
 			if (!IsNewItemMode) {
 				ExecuteDoneCommand();
+			} else {
+				PictureService.CancelTempPicture(Entry);
 			}
 		}
 

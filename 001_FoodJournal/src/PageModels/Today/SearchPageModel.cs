@@ -806,9 +806,10 @@ namespace FoodJournal.PageModels.Today
                 }
 
                 Entry entry = new Entry(_date, _period, selectableItem.GetFoodItem()) { Picture = selectableItem.Picture, SpeechTag = SpeechTag };
-                // The entry is saved before the page closes and the change message is sent, so
-                // listeners reloading on that message find it.
-                await IOCContainer.Resolve<IMealRepository>().AddEntry(entry);
+                // A meal entry is saved before the page closes and the change message is sent, so
+                // listeners reloading on that message find it; an ingredient only goes back.
+                if (IsPeriodMode)
+                    await IOCContainer.Resolve<IMealRepository>().AddEntry(entry);
                 SafePopPageModel(entry);
                 PeriodMessage.SendContentsChanged(_date, _period, "New_Entry");
             }
