@@ -2,6 +2,7 @@ using System;
 using FoodJournal.BL.UserInteraction;
 using FoodJournal.Controls;
 using FoodJournal.Framework;
+using FoodJournal.Framework.Interfaces;
 using FoodJournal.Framework.Models;
 using FoodJournal.Helpers;
 using FoodJournal.Interfaces;
@@ -40,9 +41,9 @@ namespace FoodJournal.Extensions
         }
 
         /// <summary>
-        /// Shows what the feedback service asks for next: the rating popup, the feedback survey or
-        /// the payment popup. Each answer is recorded, and the follow-up it leads to is shown after
-        /// the answered popup has closed.
+        /// Shows what the feedback service asks for next: the rating popup, the feedback survey, the
+        /// store review prompt or the payment popup. Each answer is recorded, and the follow-up it
+        /// leads to is shown after the answered popup has closed.
         /// </summary>
         public static void ShowNextFeedbackUI(this BasePageModel page)
         {
@@ -55,6 +56,18 @@ namespace FoodJournal.Extensions
             {
                 new FeedbackService().RecordResponse(type, null);
                 PaymentPopup.ShowPaymentPopup(page, "Feedback");
+            }
+            if (type == FeedbackRequestType.StoreReview)
+            {
+                var review = new PageModels.ReviewPageModel();
+                review.DialogClosing += (sender, ok) =>
+                {
+                    new FeedbackService().RecordResponse(type, null);
+                    var rating = IOCContainer.Resolve<IRatingService>();
+                    if (ok && rating.HasNativeRatingPrompt) rating.ShowNativeRatingPrompt();
+                    else if (ok) rating.NavigateToRatingPage();
+                };
+                page.CoreMethods.ShowPopup<ReviewPopup>(page, review);
             }
             if (type == FeedbackRequestType.Rate || type == FeedbackRequestType.Survey || type == FeedbackRequestType.Describe)
             {

@@ -126,11 +126,11 @@ namespace FoodJournal.Controls.Survey
         {
             // Only these two actions change which options GetCurrentOptions returns, so other
             // action changes need no rebuild.
-            if ((e.NewItems?.Contains(SurveyAction.ContactPreference) ?? false) ||
-                (e.OldItems?.Contains(SurveyAction.ContactPreference) ?? false))
+            if ((e.NewItems?.Contains(SurveyAction.Contact) ?? false) ||
+                (e.OldItems?.Contains(SurveyAction.Contact) ?? false))
 				RefreshDesiredState();
-			if ((e.NewItems?.Contains(SurveyAction.ExportPrintPreviewLink) ?? false) ||
-				(e.OldItems?.Contains(SurveyAction.ExportPrintPreviewLink) ?? false))
+			if ((e.NewItems?.Contains(SurveyAction.HelpWithTranslation) ?? false) ||
+				(e.OldItems?.Contains(SurveyAction.HelpWithTranslation) ?? false))
 				RefreshDesiredState();
         }
         public ObservableCollection<SurveyAction> Actions

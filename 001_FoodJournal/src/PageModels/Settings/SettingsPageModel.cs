@@ -658,9 +658,12 @@ namespace FoodJournal.PageModels.Settings
         {
             Session.RecordTrace("Settings.LoggedInUserChanged");
 
-            // Only SignedInUser is raised here; bindings that depend on sign-in, like ShowSignIn
-            // or WeeklyReportsEnabled, are not refreshed by this handler.
             RaisePropertyChanged("SignedInUser");
+            // The account views and weekly reports depend on sign-in too.
+            RaisePropertyChanged("ShowSignIn");
+            RaisePropertyChanged("ShowSignedInShort");
+            RaisePropertyChanged("ShowSignedInFull");
+            RaisePropertyChanged("WeeklyReportsEnabled");
         }
 
         /// <summary>
