@@ -23,8 +23,8 @@ namespace FoodJournal.Services
     public class LongActionCoordinator : BLService
     {
         /// <summary>
-        /// OnSuccess is never invoked here. Success is reported by an alert on the main thread
-        /// after the popup is completed with no dismiss action.
+        /// Success is reported by an alert on the main thread after the popup is completed with no
+        /// dismiss action; OnSuccess runs once the alert is closed.
         /// </summary>
         public static void SendEmail(BasePageModel page, string Email, DateTime date1, DateTime date2, Action OnSuccess)
         {
@@ -41,6 +41,7 @@ namespace FoodJournal.Services
                     action.Complete(null);
                     Device.BeginInvokeOnMainThread(async () => { 
                         await page.CoreMethods.DisplayAlert(AppResources.EmailReport_ShowSettings, msg , AppResources.Ok);
+                        OnSuccess();
                     });
                 }
                 else
