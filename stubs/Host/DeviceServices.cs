@@ -88,13 +88,13 @@ namespace FoodJournal.Host
     }
 
     /// <summary>
-    /// No app store here: it offers no products, owns nothing and every purchase fails. Only a test may set an owned product.
+    /// An app store that offers no products, owns nothing and refuses every purchase. Only a test may set an owned product.
     /// </summary>
     public class StoreService : IStoreService
     {
         public static readonly List<StoreProduct> Owned = new List<StoreProduct>();
 
-        public bool IsStoreAvailable => false;
+        public bool IsStoreAvailable => true;
 
         public void GetProducts(List<string> PermanentProductIDs, List<string> SubscriptionProductIDs, Action<List<StoreProduct>> callbackAvailableProducts, Action<StoreProduct> callbackPurchasedProduct)
         {

@@ -61,6 +61,7 @@ namespace FoodJournal.Host
             loaded = app;
             app.DescendantAdded += (s, e) => QueueShowPages();
             app.DescendantRemoved += (s, e) => QueueShowPages();
+            app.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) QueueShowPages(); };
             QueueShowPages();
         }
 

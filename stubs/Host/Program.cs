@@ -56,6 +56,8 @@ namespace FoodJournal.Host
             {
                 var db = FoodDatabase.GetDBCulture();
                 DataPacker.WriteFoodDatabase(Path.Combine(AppContext.BaseDirectory, "data", "fooddb.txt"), foods, db);
+                // An install ships the short database; the full one is downloaded for premium users.
+                File.Delete(Path.Combine(foods, FoodDatabase.GetDBFilename(true, db) + ".mdb"));
                 DataPacker.WriteVisionDatabase(Path.Combine(AppContext.BaseDirectory, "data", "visiondb.txt"), foods, db, IOCContainer.Resolve<IPlatform>().VisionPlatform);
             }
 

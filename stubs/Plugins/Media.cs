@@ -1,4 +1,5 @@
-// Stand-in for Plugin.Media on the desktop host: there is no camera, and the plugin's flags say so.
+// Stand-in for Plugin.Media on the desktop host: no camera unless a test holds up a picture (Photo), and the plugin's flags say so.
+using System.IO;
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
 
@@ -32,6 +33,11 @@ namespace Plugin.Media.Abstractions
 
     public class MediaFile
     {
+        public MediaFile(string path)
+        {
+            Path = path;
+        }
+
         public string Path { get; }
     }
 }
@@ -45,9 +51,14 @@ namespace Plugin.Media
 
     public class MediaImplementation
     {
-        public bool IsCameraAvailable => false;
+        /// <summary>
+        /// What the camera sees (JPEG bytes), set by a test; null: there is no camera.
+        /// </summary>
+        public static byte[] Photo;
 
-        public bool IsTakePhotoSupported => false;
+        public bool IsCameraAvailable => Photo != null;
+
+        public bool IsTakePhotoSupported => Photo != null;
 
         public Task<bool> Initialize()
         {
@@ -55,11 +66,15 @@ namespace Plugin.Media
         }
 
         /// <summary>
-        /// No camera: no photo is taken, as when the user cancels.
+        /// Writes what the camera sees to a new file; with no camera no photo is taken, as when the user cancels.
         /// </summary>
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
         {
-            return Task.FromResult<MediaFile>(null);
+            if (Photo == null)
+                return Task.FromResult<MediaFile>(null);
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".jpg");
+            File.WriteAllBytes(path, Photo);
+            return Task.FromResult(new MediaFile(path));
         }
     }
 }

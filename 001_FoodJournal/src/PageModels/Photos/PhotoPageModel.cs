@@ -48,7 +48,7 @@ namespace FoodJournal.PageModels.Photos
         }
 
         #region methods
-        void ExecuteDoneCommand()
+        public void ExecuteDoneCommand()
         {
             SafePopPageModel(new PhotoPageMessage(Filename, Identifier, PhotoClass, false), true, true);
         }

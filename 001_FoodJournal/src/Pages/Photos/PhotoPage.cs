@@ -1,5 +1,6 @@
 using FoodJournal.Behaviors;
 using FoodJournal.Helpers;
+using FoodJournal.PageModels.Photos;
 using FreshMvvm;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
@@ -13,6 +14,16 @@ namespace FoodJournal.Pages.Photos
         {
             // Loads the XAML toolbar and image; their bindings resolve against BindingContext.
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Going back hands the photo shown (a new one once taken) back to the calling page.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            var model = BindingContext as PhotoPageModel;
+            model?.ExecuteDoneCommand();
+            return model != null || base.OnBackButtonPressed();
         }
     }
 }

@@ -109,9 +109,9 @@ namespace FoodJournal.Droid.Services
 
         ModelPredictor[] models;
         PredictionData currentresult;
-        Action<IEnumerable<(string Name, float Acc)>> reportresult;
+        Action<IEnumerable<(string label, float prob)>> reportresult;
 
-        public void Predict(byte[] bytes, Action<IEnumerable<(string Name, float Acc)>> reportresult)
+        public void Predict(byte[] bytes, Action<IEnumerable<(string label, float prob)>> reportresult)
         {
             if (models == null)
                 return;

@@ -1,8 +1,6 @@
 using System.ComponentModel;
-using FoodDetection.Controls.RealtimeVisionView.DLL.Renderers;
 using FoodDetection.Droid.Renderers.RealtimeVisionView;
 using FoodJournal.Framework.Logging;
-using FoodJournal.Framework.Threads.Task;
 using Xamarin.Forms.Platform.Android;
 
 namespace FoodDetection.Controls.RealtimeVisionView.Android.Renderers
