@@ -60,7 +60,7 @@ namespace FoodJournal.Host
     public class Localize : ILocalize
     {
         public string GetLocaleInfo() => CultureInfo.CurrentUICulture.Name;
-        public string GetCurrentRegion() => RegionInfo.CurrentRegion.Name;
+        public string GetCurrentRegion() => new RegionInfo(CultureInfo.CreateSpecificCulture(GetCurrentCultureInfo().Name).Name).Name;
         /// <summary>
         /// The machine's culture; a device always has a named one, so the invariant culture counts as English.
         /// </summary>
