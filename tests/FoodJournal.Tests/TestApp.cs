@@ -34,9 +34,13 @@ namespace FoodJournal.Tests
                 App.RegisterDependencyServices();
                 new LocalDb().WriteDataContract("Settings", "UserSettings", "All", new UserSettings { OnboardingGoal = OnboardingGoal.JustCurious, SelectedMeals = UserSettingsUtils.DefaultPeriods });
             }
+            // Apps of earlier tests would still act on sign-in messages and menu choices.
+            if (Application.Current is App previous)
+                FoodJournal.Messages.DataMessage.Unsubscribe(previous, FoodJournal.Messages.DataMessage.Message.LoggedInUserChanged);
             StaticSettings.InterfacesRegistered = false;
             AppNavigation.doubleEventSupressor = new FoodJournal.Framework.Utils.DoubleEventSupressor(500);
             App = Program.Start(Folder, Server?.BaseAddress ?? "http://127.0.0.1:9", true, false);
+            GC.Collect();
             Assert(RunUntil(() => !Program.IsLoading(App), 30), "the app did not leave its loading page\n" + Exceptions);
         }
 

@@ -37,6 +37,7 @@ namespace FoodJournal.PageModels
 
         OnboardingGoalModel goal;
         int index;
+        bool fromWelcome;
         ValidatingPageModel pageValidation = new ValidatingPageModel();
         HeightModel height;
         ObservableList<NutritionRowModel> dailyTargetList;
@@ -319,6 +320,7 @@ namespace FoodJournal.PageModels
         public override void Init(object initData)
         {
             (goal, index) = (Tuple<OnboardingGoalModel, int>)initData;
+            fromWelcome = UserSettings.OnboardingGoal == OnboardingGoal.None;
 
             Height = new HeightModel(UserSettings);
             SetWeights();
@@ -467,7 +469,6 @@ namespace FoodJournal.PageModels
         void Finish()
         {
             var settings = UserSettings;
-            var fromWelcome = settings.OnboardingGoal == OnboardingGoal.None;
             if (goal.Item != OnboardingGoal.SignIn)
             {
                 settings.OnboardingGoal = goal.Item;

@@ -38,6 +38,7 @@ namespace FoodJournal.BL
             _dateCache.Clear();
             _recentItemData = null;
             _weightMeasurements = null;
+            _workouts = null;
             _recipes = null;
         }
 
@@ -771,6 +772,11 @@ namespace FoodJournal.BL
             {
                 _recipes = null;
                 DataMessage.Send(DataMessage.Message.DataFileChanged, DataMessage.DataFile.Recipes, true);
+            }
+            if (Filename.Contains("Workouts"))
+            {
+                _workouts = null;
+                DataMessage.Send(DataMessage.Message.DataFileChanged, DataMessage.DataFile.Workouts, true);
             }
         }
 
