@@ -84,7 +84,8 @@ namespace FoodJournal.Tests
             using (new TestApp())
             {
                 var store = StoreInfo.Instance;
-                TestApp.RunUntil(() => TestApp.Storage.AppStats.AvailableStoreProducts != null);
+                store.RefreshAvailableProducts();
+                Assert.True(TestApp.RunUntil(() => TestApp.Storage.AppStats.AvailableStoreProducts != null));
                 Assert.Equal("subscription_q10", store.Product1);
                 Assert.Equal("$9.99", store.ProductLocalPrice(store.Product1));
                 TestApp.Storage.AppStats.AvailableStoreProducts = new List<StoreProduct> { new StoreProduct(store.Product1, "12,00 €", null, false, null) };

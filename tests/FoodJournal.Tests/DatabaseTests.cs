@@ -62,6 +62,21 @@ namespace FoodJournal.Tests
         }
 
         [Fact]
+        public void PremiumUserGetsTheFullDatabaseFromTheServer()
+        {
+            using (var app = new TestApp())
+            {
+                var full = System.IO.Path.Combine(app.Folder, "Foods", "fooddb-en.mdb");
+                Assert.False(System.IO.File.Exists(full));
+                TestApp.Storage.AppStats.IsPremium = true;
+                var download = System.Threading.Tasks.Task.Run(FoodJournal.BL.Database.FoodDatabaseService.DownloadDatabase);
+                Assert.True(TestApp.RunUntil(() => download.IsCompleted) && download.Result);
+                Assert.True(System.IO.File.Exists(full));
+                Assert.True(FoodJournal.Database.V3.FoodDatabase.Load(true).IsFullDB);
+            }
+        }
+
+        [Fact]
         public void DamagedDocumentsAreRefused()
         {
             using (new TestApp())
