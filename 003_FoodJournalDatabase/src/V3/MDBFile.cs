@@ -8,9 +8,9 @@ namespace FoodJournal.Database.V3
 {
     public class MDBFile
     {
-        static string header = "Copyright 2018: Sample Works, Jalnovel Dratetra - e-mail help@mail.example for help";
+        internal static string header = "Copyright 2018: Sample Works, Jalnovel Dratetra - e-mail help@mail.example for help";
 
-        static byte[] CreateKey(string password, int keyBytes = 32)
+        internal static byte[] CreateKey(string password, int keyBytes = 32)
         {
             const int Iterations = 298;
             var keyGenerator = new Rfc2898DeriveBytes(

@@ -4,6 +4,7 @@ using System.Text;
 using System.IO;
 using System.Security.Cryptography;
 using System.IO.Compression;
+using FoodJournal.Database.V3;
 
 namespace FoodJournal.Database.Vision
 {
@@ -13,21 +14,9 @@ namespace FoodJournal.Database.Vision
     /// </summary>
     public class VDBFile
     {
-        static string header = "Copyright 2018: Sample Works, Jalnovel Dratetra - e-mail help@mail.example for help";
-
         public List<string> labels = new List<string>();
         public List<byte[]> models = new List<byte[]>();
         public string vdata;
-
-        static byte[] CreateKey(string password, int keyBytes = 32)
-        {
-            const int Iterations = 298;
-            var keyGenerator = new Rfc2898DeriveBytes(
-                password,
-                salt: new byte[] { 0, 0, 0, 0, 0, 0, 0, 0 },
-                iterations: Iterations);
-            return keyGenerator.GetBytes(keyBytes);
-        }
 
         public static VDBFile Read(string Folder, string Filename)
         {
@@ -35,10 +24,10 @@ namespace FoodJournal.Database.Vision
             using (var filestream = new FileStream(filepath, FileMode.Open, FileAccess.Read))
             using (var aes = Aes.Create())
             {
-                aes.Key = CreateKey(Filename);
+                aes.Key = MDBFile.CreateKey(Filename);
                 using (var reader = new BinaryReader(filestream, Encoding.UTF8, leaveOpen: true))
                 {
-                    if (reader.ReadString() != header)
+                    if (reader.ReadString() != MDBFile.header)
                         throw new Exception("Invalid file format");
                     aes.IV = reader.ReadBytes(16);
                 }
@@ -56,7 +45,7 @@ namespace FoodJournal.Database.Vision
                         ret.models.Add(reader.ReadBytes(reader.ReadInt32()));
                     ret.vdata = reader.ReadString();
 
-                    if (reader.ReadString() != header)
+                    if (reader.ReadString() != MDBFile.header)
                         throw new Exception("Invalid file format");
 
                     return ret;
