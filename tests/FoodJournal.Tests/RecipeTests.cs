@@ -18,9 +18,7 @@ namespace FoodJournal.Tests
         static RecipeListPageModel OpenList(TestApp app)
         {
             app.PageModel<PhoneMealContainerPageModel>();
-            TestApp.Run(0.6);
-            NavigationMessage.Send(NavigationMessage.Message.SelectMenuItem, AppNavigation.AllMenuItems[5]);
-            return app.PageModel<RecipeListPageModel>();
+            return app.OpenMenu<RecipeListPageModel>(5);
         }
 
         // A new recipe from the list's Add: apple and banana, yield 2 servings, not yet saved.

@@ -24,9 +24,7 @@ namespace FoodJournal.Tests
         static SettingsPageModel OpenSettings(TestApp app)
         {
             app.PageModel<PhoneMealContainerPageModel>();
-            TestApp.Run(1);
-            NavigationMessage.Send(NavigationMessage.Message.SelectMenuItem, AppNavigation.AllMenuItems[7]);
-            return app.PageModel<SettingsPageModel>();
+            return app.OpenMenu<SettingsPageModel>(7);
         }
 
         static IEnumerable<Element> Views(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Views));

@@ -46,20 +46,9 @@ namespace FoodJournal.Tests
             Assert.True(done(), "not uploaded");
         }
 
-        static T Menu<T>(TestApp app, int item) where T : FreshMvvm.FreshBasePageModel
-        {
-            for (int i = 0; i < 3 && !(app.CurrentPage.BindingContext is T); i++)
-            {
-                TestApp.Run(0.6);
-                NavigationMessage.Send(NavigationMessage.Message.SelectMenuItem, AppNavigation.AllMenuItems[item]);
-                TestApp.RunUntil(() => app.CurrentPage.BindingContext is T, 3);
-            }
-            return app.PageModel<T>();
-        }
-
         static MealViewModel Lunch(TestApp app)
         {
-            var today = Menu<PhoneMealContainerPageModel>(app, 0);
+            var today = app.OpenMenu<PhoneMealContainerPageModel>(0);
             Assert.True(TestApp.RunUntil(() => today.PeriodViewModels.Count > today.Position && today.Position > 0));
             return TodayTests.SelectedMeal(TodayTests.ShowMeal(app, Period.Lunch));
         }
@@ -72,7 +61,7 @@ namespace FoodJournal.Tests
             using (var first = new TestApp())
             {
                 TodayTests.AddFood(first, Lunch(first), "aple", "Apple, raw");
-                Tap(Menu<SettingsPageModel>(first, 7).SignInCommand);
+                Tap(first.OpenMenu<SettingsPageModel>(7).SignInCommand);
                 SignIn(first, first.Folder, "ann@example.com");
                 TodayTests.AddFood(first, Lunch(first), "banana", "Banana, raw");
                 var day = AccountFile(first, "ann@example.com", "Day-" + DateTime.Today.ToString("yyyy-MM-dd"));
@@ -96,7 +85,7 @@ namespace FoodJournal.Tests
         {
             using (var app = new TestApp())
             {
-                Tap(Menu<SettingsPageModel>(app, 7).SignInCommand);
+                Tap(app.OpenMenu<SettingsPageModel>(7).SignInCommand);
                 SignIn(app, app.Folder, "bob@example.com");
                 TestApp.Storage.AddEntry(new Entry(DateTime.Today, Period.Lunch, new FoodItem("Apple")));
                 TestApp.Storage.UpsertWorkout(new Workout("Walking") { Date = DateTime.Today, Calories = 30 });
@@ -124,7 +113,7 @@ namespace FoodJournal.Tests
             {
                 TestApp.Storage.AddEntry(new Entry(DateTime.Today, Period.Lunch, new FoodItem("Apple")));
                 var lastSync = TestApp.Storage.AppStats.LastSync;
-                Tap(Menu<SettingsPageModel>(app, 7).SyncNowCommand);
+                Tap(app.OpenMenu<SettingsPageModel>(7).SyncNowCommand);
                 LongRunningActionPopupPageModel popup = null;
                 Assert.True(TestApp.RunUntil(() => (popup = Popup<LongRunningActionPopupPageModel>(app.CurrentPage))?.CurrentState == LongRunningActionPopupPageModel.State.Error));
                 Assert.True(popup.TryAgainVisible);

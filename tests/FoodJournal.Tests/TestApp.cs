@@ -76,6 +76,20 @@ namespace FoodJournal.Tests
         /// </summary>
         public string Exceptions => File.Exists(Path.Combine(Folder, "server", "exceptions.log")) ? File.ReadAllText(Path.Combine(Folder, "server", "exceptions.log")) : "";
 
+        /// <summary>
+        /// Chooses a menu item as the user would; a choice the app drops within its 500 ms double-tap guard is made again.
+        /// </summary>
+        public T OpenMenu<T>(int item) where T : FreshBasePageModel
+        {
+            for (int i = 0; i < 3 && !(CurrentPage.BindingContext is T); i++)
+            {
+                Run(0.6);
+                FoodJournal.Messages.NavigationMessage.Send(FoodJournal.Messages.NavigationMessage.Message.SelectMenuItem, AppNavigation.AllMenuItems[item]);
+                RunUntil(() => CurrentPage.BindingContext is T, 3);
+            }
+            return PageModel<T>();
+        }
+
         public static ILocalStorage Storage => IOCContainer.Resolve<ILocalStorage>();
 
         static void Assert(bool ok, string message)

@@ -21,13 +21,6 @@ namespace FoodJournal.Tests
 {
     public class WeightReportGoalsTests
     {
-        static T Open<T>(TestApp app, int menu) where T : FreshMvvm.FreshBasePageModel
-        {
-            TestApp.Run(0.6);
-            NavigationMessage.Send(NavigationMessage.Message.SelectMenuItem, AppNavigation.AllMenuItems[menu]);
-            return app.PageModel<T>();
-        }
-
         static T Popup<T>(Element e) where T : class
         {
             if (e is ContentView v && v.BindingContext is T t) return t;
@@ -57,7 +50,7 @@ namespace FoodJournal.Tests
             using (var app = new TestApp())
             {
                 app.PageModel<PhoneMealContainerPageModel>();
-                var page = Open<WeightPageModel>(app, 2);
+                var page = app.OpenMenu<WeightPageModel>(2);
                 var popup = Tap(app, () => page.AddEntryCommand.Execute(null));
                 Assert.Equal((DateTime.Today, false), (popup.Date, popup.CanDelete));
                 popup.Weight.ValueString = "10";
@@ -88,7 +81,7 @@ namespace FoodJournal.Tests
                 app.PageModel<PhoneMealContainerPageModel>();
                 TestApp.Storage.UserSettings.WeightUnit = WeightUnit.Pounds;
                 TestApp.Storage.UserSettings.TargetWeight = 60;
-                var page = Open<WeightPageModel>(app, 2);
+                var page = app.OpenMenu<WeightPageModel>(2);
                 var popup = Tap(app, () => page.AddEntryCommand.Execute(null));
                 popup.Weight.ValueString = "154";
                 popup.Date = DateTime.Today.AddDays(-1);
@@ -116,15 +109,15 @@ namespace FoodJournal.Tests
                 TestApp.Storage.AddEntry(new Entry(DateTime.Today.AddDays(-1), Period.Dinner, apple));
                 TestApp.Storage.UpsertWorkout(new Workout("Walking") { Calories = 50 });
 
-                var report = Open<ReportPageModel>(app, 4);
+                var report = app.OpenMenu<ReportPageModel>(4);
                 Assert.Equal(new[] { NutritionPoint.Calories, NutritionPoint.Protein }, report.DataList.Select(c => c.Property));
                 Assert.Equal(new double[] { 150, 400, 0 }, Points(report.DataList[0].Data).Take(3));
                 Assert.Equal(new double[] { 10, 20, 0 }, Points(report.DataList[1].Data).Take(3));
                 Assert.Equal(2000, report.DataList[0].Data.GetGoal());
 
                 TestApp.Storage.AppStats.IsPremium = true;
-                Open<GoalsPageModel>(app, 6);
-                report = Open<ReportPageModel>(app, 4);
+                app.OpenMenu<GoalsPageModel>(6);
+                report = app.OpenMenu<ReportPageModel>(4);
                 Assert.Equal(new[] { NutritionPoint.Calories, sugar, NutritionPoint.Protein }, report.DataList.Select(c => c.Property));
             }
         }
@@ -136,7 +129,7 @@ namespace FoodJournal.Tests
             {
                 app.PageModel<PhoneMealContainerPageModel>();
                 var settings = TestApp.Storage.UserSettings;
-                var goals = Open<GoalsPageModel>(app, 6);
+                var goals = app.OpenMenu<GoalsPageModel>(6);
                 TestApp.Run(0.6);
                 goals.AddTargetCommand.Execute(null);
                 var select = app.PageModel<SelectNutritionsPageModel>();
@@ -148,10 +141,10 @@ namespace FoodJournal.Tests
                 Assert.Contains(settings.SelectedProperties, p => p.Name == "Cholesterol");
 
                 goals.DailyTargetList.First(r => r.Property == NutritionPoint.Calories).Value = 1800;
-                var today = Open<PhoneMealContainerPageModel>(app, 0);
+                var today = app.OpenMenu<PhoneMealContainerPageModel>(0);
                 Assert.True(TestApp.RunUntil(() => today.CurrentHeader?.DayNumber == "1800"));
 
-                goals = Open<GoalsPageModel>(app, 6);
+                goals = app.OpenMenu<GoalsPageModel>(6);
                 TestApp.Run(0.6);
                 goals.RemoveDailyTargetCommand.Execute(goals.DailyTargetList.First(r => r.Property == NutritionPoint.Calories));
                 Assert.True(TestApp.RunUntil(() => FormsPlatform.Alerts.Count > 0));

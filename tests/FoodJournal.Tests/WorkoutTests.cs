@@ -14,16 +14,9 @@ namespace FoodJournal.Tests
 {
     public class WorkoutTests
     {
-        static T Open<T>(TestApp app, int menu) where T : FreshMvvm.FreshBasePageModel
-        {
-            TestApp.Run(0.6);
-            NavigationMessage.Send(NavigationMessage.Message.SelectMenuItem, AppNavigation.AllMenuItems[menu]);
-            return app.PageModel<T>();
-        }
-
         static WorkoutPageModel PickExercise(TestApp app, string caption)
         {
-            var list = Open<WorkoutListPageModel>(app, 1);
+            var list = app.OpenMenu<WorkoutListPageModel>(1);
             TestApp.Run(0.6);
             list.AddEntryCommand.Execute(null);
             var picker = app.PageModel<ExerciseListPageModel>();
@@ -58,9 +51,9 @@ namespace FoodJournal.Tests
                 Assert.Equal(3f * 70 * 30 / 60, TestApp.Storage.AllWorkouts().Single().Calories.Value, 3);
                 Assert.Equal("105", list.PeriodViews.Single().TotalAmount);
 
-                var today = Open<PhoneMealContainerPageModel>(app, 0);
+                var today = app.OpenMenu<PhoneMealContainerPageModel>(0);
                 Assert.True(TestApp.RunUntil(() => today.CurrentHeader?.DayNumber == "95"), today.CurrentHeader?.DayNumber);
-                var journal = Open<JournalPageModel>(app, 3);
+                var journal = app.OpenMenu<JournalPageModel>(3);
                 Assert.True(TestApp.RunUntil(() => journal.JournalItems?.Any(d => d.Date == DateTime.Today) == true));
                 var day = journal.JournalItems.First(d => d.Date == DateTime.Today);
                 Assert.Equal("95", day.AmountHeader);
@@ -138,7 +131,7 @@ namespace FoodJournal.Tests
                 app.PageModel<PhoneMealContainerPageModel>();
                 for (int i = 0; i <= WorkoutListPageModel.MaxWorkouts; i++)
                     TestApp.Storage.UpsertWorkout(new Workout("Walking") { Date = DateTime.Today.AddDays(-i) });
-                var list = Open<WorkoutListPageModel>(app, 1);
+                var list = app.OpenMenu<WorkoutListPageModel>(1);
                 Assert.Equal(WorkoutListPageModel.MaxWorkouts, list.PeriodViews.Count);
                 Assert.Equal(DateTime.Today, list.PeriodViews.First().Date);
             }
