@@ -285,7 +285,7 @@ namespace FoodJournal
             if (userSettings.SelectedMeals == null)
             {
                 userSettings.SelectedMeals = UserSettingsUtils.DefaultPeriods;
-                userSettings.OnboardingGoal = OnboardingGoal.None; //Default = HealthyEating
+                userSettings.OnboardingGoal = OnboardingGoal.None; //Default = None
                 SetDefaultUnits(userSettings);
 
                 settingsSavingNeeded = true;
@@ -561,7 +561,7 @@ namespace FoodJournal
             await startPageSemaphore.WaitAsync();
             var userSettings = await userSettingsRepository.GetUserSettings();
 
-            // A goal of HealthyEating is treated as "onboarding not finished" and sends the user
+            // A goal of None is treated as "onboarding not finished" and sends the user
             // to the welcome screen; any other goal opens the main navigation.
             if (userSettings.OnboardingGoal == OnboardingGoal.None)
             {

@@ -174,13 +174,13 @@ namespace FoodJournal.Server
         }
 
         /// <summary>
-        /// The food lines of the database text (Name, Brand, RatingKey, Image, SourceID, ServingSizes, Nutrition in the keys' order).
+        /// The food and full lines of the database text, all the foods the server has (Name, Brand, RatingKey, Image, SourceID, ServingSizes, Nutrition in the keys' order).
         /// </summary>
         static List<MoreFoodItem> ReadFoods(string textFile)
         {
             var lines = File.ReadAllLines(textFile).Where(l => l.Length > 0 && l[0] != '#').Select(l => l.Split('\t')).ToList();
             var keys = lines.First(l => l[0] == "keys")[1].Split('|');
-            return lines.Where(l => l[0] == "food").Select(f => new MoreFoodItem
+            return lines.Where(l => l[0] == "food" || l[0] == "full").Select(f => new MoreFoodItem
             {
                 ItemID = f[5],
                 Name = f[1],

@@ -177,14 +177,22 @@ namespace FoodJournal.Tests
             {
                 var today = app.PageModel<PhoneMealContainerPageModel>();
                 TestApp.Run(1);
-                IOCContainer.Resolve<ISurveyService>().ShowStandardSurvey(today, StandardSurvey.Survey, r => { });
+                SurveyResponse answer = null;
+                IOCContainer.Resolve<ISurveyService>().ShowStandardSurvey(today, StandardSurvey.Survey, r => answer = r);
                 TestApp.Run(0.6);
                 TapOption(app, "Subscriptions / locked features");
                 TapOption(app, "Something else");
                 var view = All(app.CurrentPage).OfType<SurveyView>().Single();
                 Assert.DoesNotContain(view.DesiredState.Contents, v => v is SurveyEmailView);
+                var contact = All(view).OfType<SurveySwitchView>().Single(v => v.Option?.Key == "Contact");
+                Assert.Contains(contact.Parent, view.DesiredState.Contents);
                 TapSwitch(app, "Contact");
                 Assert.Contains(view.DesiredState.Contents, v => v is SurveyEmailView);
+                PopupModel<SurveyPageModel>(app).EmailModel.Email = "me@mail.example";
+                PopupModel<SurveyPageModel>(app).CloseDialogCommand.Execute(null);
+                Assert.True(TestApp.RunUntil(() => answer != null));
+                Assert.Contains(SurveyAction.Contact, answer.Actions);
+                Assert.Equal("me@mail.example", answer.ContactEmail);
             }
         }
 

@@ -68,11 +68,15 @@ namespace FoodJournal.Tests
             {
                 var full = System.IO.Path.Combine(app.Folder, "Foods", "fooddb-en.mdb");
                 Assert.False(System.IO.File.Exists(full));
+                const string fullOnly = "Cheese, mozzarella, whole milk";
+                Assert.DoesNotContain(Repository.SearchFoodItems(Repository.GetSearchTerms("mozzarella")), h => h.Text == fullOnly);
                 TestApp.Storage.AppStats.IsPremium = true;
                 var download = System.Threading.Tasks.Task.Run(FoodJournal.BL.Database.FoodDatabaseService.DownloadDatabase);
                 Assert.True(TestApp.RunUntil(() => download.IsCompleted) && download.Result);
                 Assert.True(System.IO.File.Exists(full));
-                Assert.True(FoodJournal.Database.V3.FoodDatabase.Load(true).IsFullDB);
+                Assert.True(FoodJournal.Database.V3.FoodDatabase.Instance.IsFullDB);
+                var hit = Repository.SearchFoodItems(Repository.GetSearchTerms("mozzarella")).First(h => h.Text == fullOnly);
+                Assert.Equal(13.152f, hit.Load().Nutrition.GetValue(NutritionPoint.SaturatedFat));
             }
         }
 

@@ -149,15 +149,18 @@ namespace FoodJournal.Tests
                 meal.EditEntryCommand.Execute(meal.OfType<EntryModelFoodItem>().Single());
                 item = app.PageModel<FoodItemPageModel>();
                 Assert.True(TestApp.RunUntil(() => item.EntryPhotos?.Photos?.Count == 1));
-                TestApp.Run(0.6);
+                item.TakePictureCommand.Execute(null);
+                Assert.True(TestApp.RunUntil(() => item.EntryPhotos.Photos.Count == 2));
+                var first = item.Entry.Picture;
+                TestApp.Run(1);
                 item.TapPictureCommand.Execute(null);
                 var page = app.PageModel<PhotoPageModel>();
                 Assert.NotNull(page.Image);
                 page.TakePhotoCommand.Execute(null);
-                Assert.True(TestApp.RunUntil(() => page.Filename != photo));
+                Assert.True(TestApp.RunUntil(() => page.Filename != first));
                 app.CurrentPage.SendBackButtonPressed();
                 Assert.Same(item, app.PageModel<FoodItemPageModel>());
-                Assert.True(TestApp.RunUntil(() => item.EntryPhotos.Photos.Count == 2));
+                Assert.True(TestApp.RunUntil(() => item.EntryPhotos.Photos.Count == 3));
                 Assert.Equal(page.Filename, item.Entry.Picture);
 
                 TestApp.Run(0.6);
@@ -169,10 +172,12 @@ namespace FoodJournal.Tests
                 Assert.True(TestApp.RunUntil(() => FormsPlatform.Alerts.Count > alerts));
                 FormsPlatform.Alerts.Last().SetResult(true);
                 Assert.Same(item, app.PageModel<FoodItemPageModel>());
-                Assert.True(TestApp.RunUntil(() => item.EntryPhotos.Photos.Count == 1));
+                Assert.True(TestApp.RunUntil(() => item.EntryPhotos.Photos.Count == 2));
                 Assert.Null(item.Entry.Picture);
+                app.CurrentPage.SendBackButtonPressed();
+                app.PageModel<PhoneMealContainerPageModel>();
                 Assert.Empty(Pictures(app, "tempfile_"));
-                Assert.Equal(new[] { photo }, Pictures(app, "Entry_"));
+                Assert.Equal(new[] { photo, first.Substring("tempfile_".Length) }.OrderBy(f => f), Pictures(app, "Entry_").OrderBy(f => f));
             }
         }
 

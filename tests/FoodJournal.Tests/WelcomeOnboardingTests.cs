@@ -97,6 +97,9 @@ namespace FoodJournal.Tests
                 step = Next(app, step);
                 Assert.Equal(NotificationService.Scheduled.Count, TestApp.Storage.UserSettings.Reminders.Count(r => r.Checked));
                 Finish(app, step);
+                var today = app.PageModel<PhoneMealContainerPageModel>();
+                Assert.True(TestApp.RunUntil(() => today.CurrentHeader?.DayNumber == "6337"));
+                Assert.StartsWith("Kilojoules", today.CurrentHeader.DayNumberTitle);
 
                 var settings = TestApp.Storage.UserSettings;
                 Assert.Equal((OnboardingGoal.LoseMaintainOrGainWeight, HeightUnit.Centimeter, EnergyUnit.Kj, Gender.Female), (settings.OnboardingGoal, settings.HeightUnit, settings.EnergyUnit, settings.Gender));

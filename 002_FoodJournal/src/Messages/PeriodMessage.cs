@@ -32,7 +32,7 @@ namespace FoodJournal.Messages
 
         public static void SendContentsChanged(DateTime date)
         {
-            // The single-date overload always means a Day period with kind "Date".
+            // The single-date overload always means Period.None with kind "Date".
             MessageService.SendOnUIThread(new PeriodMessage(date, Period.None, "Date"), ContentsChanged, false);
         }
         public static void SendContentsChanged(DateTime date, Period period, string Kind)

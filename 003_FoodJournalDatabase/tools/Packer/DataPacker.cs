@@ -20,7 +20,16 @@ namespace FoodJournal.Database.Packer
         public static void WriteFoodDatabase(string textFile, string outFolder, string db)
         {
             var lines = ReadLines(textFile);
-            var foods = lines.Where(l => l[0] == "food").ToList();
+            WriteFoodDatabase(lines, outFolder, "fooddb-" + db, true);
+            WriteFoodDatabase(lines, outFolder, "fooddb-" + db + "-short", false);
+        }
+
+        /// <summary>
+        /// The full database holds the food and full lines, the short one the food lines only.
+        /// </summary>
+        static void WriteFoodDatabase(List<string[]> lines, string outFolder, string name, bool full)
+        {
+            var foods = lines.Where(l => l[0] == "food" || full && l[0] == "full").ToList();
             var data = new StringBuilder("FJDATA v3\n" + lines.First(l => l[0] == "keys")[1] + "\n");
             var index = new StringBuilder("FJINDEX v3\n");
             var record = new Dictionary<string, string>();
@@ -36,15 +45,14 @@ namespace FoodJournal.Database.Packer
                 .Select(l => string.Join("\t", l[1], l[2], record[l[2]]) + "\n"));
             var words = foods.SelectMany(f => Regex.Split(f[1].ToLowerInvariant(), @"\P{L}+")).Where(w => w.Length > 0).Distinct().ToList();
             var alphabet = new string(words.SelectMany(w => w).Distinct().OrderBy(c => c).ToArray());
-            foreach (var name in new[] { "fooddb-" + db, "fooddb-" + db + "-short" })
-                Write(outFolder, name, ".mdb", w =>
-                {
-                    w.Write(meals);
-                    w.Write(index.ToString());
-                    w.Write(data.ToString());
-                    w.Write(alphabet);
-                    w.Write(string.Join("\t", words));
-                });
+            Write(outFolder, name, ".mdb", w =>
+            {
+                w.Write(meals);
+                w.Write(index.ToString());
+                w.Write(data.ToString());
+                w.Write(alphabet);
+                w.Write(string.Join("\t", words));
+            });
         }
 
         public static void WriteVisionDatabase(string textFile, string outFolder, string db, string visionPlatform)

@@ -14,8 +14,6 @@ namespace FoodJournal.Framework.Models
         CheckLatestVersion,
         HelpWithTranslation,
         Discount,
-        ContactPreference,
-        ExportPrintPreviewLink,
         Navigate,
         Redirect,
         ReportBug,

@@ -315,7 +315,7 @@ namespace FoodJournal.Controls.Survey
             {
                 // The contact preference switch lives in its own XAML block with a header. That
                 // single block is reused and given the current option's text.
-                if (option.Action == SurveyAction.ContactPreference)
+                if (option.Action == SurveyAction.Contact)
                 {
                     contact.Text = option.Text;
                     contact.Option = option;

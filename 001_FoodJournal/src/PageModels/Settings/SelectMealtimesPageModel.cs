@@ -35,7 +35,7 @@ namespace FoodJournal.PageModels.Settings
 			var showLocks = !AppStats.IsPremium;
             foreach (var item in UserSettingsUtils.AllPeriods)
 			{
-				// Without premium, every period ordered at or after Morning4 in the enum is shown
+				// Without premium, every period ordered at or after SnackMorning in the enum is shown
 				// locked, so the check relies on the enum order.
 				Items.Add(new SelectableItemModel<Period>(item, item.GetLocalizedText(), selectedItems.Contains(item), showLocks && item >= Period.SnackMorning));
 			}

@@ -188,7 +188,7 @@ namespace FoodJournal.PageModels.Today
 			base.OnDataFileChanged(dataMessage);
 			try
 			{
-				// Only changes to the data file drop the cached headers and meals. The day is
+				// Only changes to the Settings file drop the cached headers and meals. The day is
 				// reloaded here only when the change came from a sync, and otherwise it reloads on
 				// the next appearance, when Periods is empty.
 				if (dataMessage.File != DataMessage.DataFile.Settings)

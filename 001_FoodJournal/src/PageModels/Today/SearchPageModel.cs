@@ -199,7 +199,7 @@ namespace FoodJournal.PageModels.Today
 
         /// <summary>
         /// A date and period tuple opens the page for a meal; a list of entries opens it for recipe
-        /// ingredients, with the period set to Ingredient.
+        /// ingredients, with the period set to None.
         /// </summary>
         public override void Init(object initData)
         {

@@ -98,9 +98,10 @@ namespace FoodJournal.BL.Pictures
         public static ImageSource GetEntryPicture(Entry entry, Action onLoaded) =>
             HasLargeEntryPicture(entry) ? Picture(entry.Picture, PhotoSize.Large) : GetItemThumbnail(entry.Image ?? entry.Item?.Image);
 
-        public static IEnumerable<string> EnumeratePhotos(PhotoClass photoClass, string name)
+        public static IEnumerable<string> EnumeratePhotos(PhotoClass photoClass, string name) => Enumerate(Prefix(photoClass, name));
+
+        static IEnumerable<string> Enumerate(string prefix)
         {
-            var prefix = Prefix(photoClass, name);
             if (!Directory.Exists(PictureFolder))
                 return Enumerable.Empty<string>();
             return new DirectoryInfo(PictureFolder).GetFiles(prefix + "*").Where(f => f.Length > 0).Select(f => f.Name).OrderBy(f => f).ToList();
@@ -109,9 +110,14 @@ namespace FoodJournal.BL.Pictures
         public static IEnumerable<string> EnumerateEntryPhotos(Entry entry, PhotoClass photoClass)
         {
             var photos = EnumeratePhotos(photoClass, entry.Text);
-            return photoClass == PhotoClass.Entry && entry.Picture != null && entry.Picture.StartsWith(TempPrefix) && Exists(entry.Picture)
-                ? photos.Concat(new[] { entry.Picture }) : photos;
+            return photoClass == PhotoClass.Entry ? photos.Concat(TempPhotos(entry)) : photos;
         }
+
+        /// <summary>
+        /// The entry photos taken in this visit: temp files of the entry's name, and its picture when that is one.
+        /// </summary>
+        static List<string> TempPhotos(Entry entry) =>
+            Enumerate(TempPrefix + Prefix(PhotoClass.Entry, entry.Text)).Concat(new[] { entry.Picture }.Where(f => f != null && f.StartsWith(TempPrefix) && Exists(f))).Distinct().ToList();
 
         public static bool HasLargePhoto(PhotoClass photoClass, string name) => EnumeratePhotos(photoClass, name).Any();
 
@@ -122,23 +128,25 @@ namespace FoodJournal.BL.Pictures
         }
 
         /// <summary>
-        /// Keeps the entry's new photo: the temp file gets its lasting name.
+        /// Keeps the entry's new photos: each temp file gets its lasting name.
         /// </summary>
         public static void SaveTempPicture(Entry entry)
         {
-            if (entry.Picture == null || !entry.Picture.StartsWith(TempPrefix) || !Exists(entry.Picture))
-                return;
-            var file = entry.Picture.Substring(TempPrefix.Length);
-            File.Move(PicturePath(entry.Picture), PicturePath(file));
-            entry.Picture = file;
+            foreach (var temp in TempPhotos(entry))
+            {
+                var file = temp.Substring(TempPrefix.Length);
+                File.Move(PicturePath(temp), PicturePath(file));
+                if (entry.Picture == temp)
+                    entry.Picture = file;
+            }
         }
 
         public static void CancelTempPicture(Entry entry)
         {
-            if (entry.Picture == null || !entry.Picture.StartsWith(TempPrefix))
-                return;
-            File.Delete(PicturePath(entry.Picture));
-            entry.Picture = null;
+            foreach (var temp in TempPhotos(entry))
+                File.Delete(PicturePath(temp));
+            if (entry.Picture != null && entry.Picture.StartsWith(TempPrefix))
+                entry.Picture = null;
         }
 
         public static void SavePhotoWithoutResize(string name, PhotoClass photoClass, byte[] jpeg)

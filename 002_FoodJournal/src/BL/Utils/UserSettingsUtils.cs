@@ -81,7 +81,7 @@ namespace FoodJournal.BL.Utils
         /// </summary>
         public static Period GetCurrentPeriod(this List<Period> periodList, DateTime time)
         {
-            // Before 06:00, MidnightSnack wins when it is enabled.
+            // Before 06:00, SnackMidnight wins when it is enabled.
             if (periodList.Contains(Period.SnackMidnight))
             {
                 if (time.Hour < 6)
@@ -93,7 +93,7 @@ namespace FoodJournal.BL.Utils
                     return Period.Snack;
                 }
             }
-            // With AM enabled, Breakfast runs until 10:00 and AM until 12:00; without AM,
+            // With SnackMorning enabled, Breakfast runs until 10:00 and SnackMorning until 12:00; without it,
             // Breakfast runs until 11:00.
             if (periodList.Contains(Period.SnackMorning))
             {
@@ -110,7 +110,7 @@ namespace FoodJournal.BL.Utils
             {
                 return Period.Breakfast;
             }
-            // With PM enabled, Lunch runs until 13:00 and PM until 15:00; without PM, Lunch runs
+            // With SnackEarlyAfternoon enabled, Lunch runs until 13:00 and SnackEarlyAfternoon until 15:00; without it, Lunch runs
             // until 14:00.
             if (periodList.Contains(Period.SnackEarlyAfternoon))
             {
@@ -127,7 +127,7 @@ namespace FoodJournal.BL.Utils
             {
                 return Period.Lunch;
             }
-            // Afternoon, or Snack when Afternoon is off, covers the time until 17:00.
+            // SnackAfternoon, or Snack when SnackAfternoon is off, covers the time until 17:00.
             if (periodList.Contains(Period.SnackAfternoon))
             {
                 if (time.Hour < 17)
@@ -139,8 +139,8 @@ namespace FoodJournal.BL.Utils
             {
                 return Period.Snack;
             }
-            // With Evening enabled, Dinner runs until 20:00 and Evening until 22:00; without
-            // Evening, Dinner runs until 21:00.
+            // With SnackEvening enabled, Dinner runs until 20:00 and SnackEvening until 22:00; without
+            // SnackEvening, Dinner runs until 21:00.
             if (periodList.Contains(Period.SnackEvening))
             {
                 if (time.Hour < 20 && periodList.Contains(Period.Dinner))
@@ -156,8 +156,8 @@ namespace FoodJournal.BL.Utils
             {
                 return Period.Dinner;
             }
-            // Late hours, or hours not claimed by any enabled period, fall to MidnightSnack, then
-            // Snack, then Unspecified.
+            // Late hours, or hours not claimed by any enabled period, fall to SnackMidnight, then
+            // Snack, then None.
             if (periodList.Contains(Period.SnackMidnight))
             {
                 return Period.SnackMidnight;
