@@ -1,4 +1,3 @@
-using Android.Support.V7.App;
 using FoodJournal.Framework;
 using FoodJournal.Framework.Interfaces;
 using FoodJournal.Framework.Models;

@@ -7,6 +7,7 @@ using Xamarin.Forms.Platform.Android;
 
 using AView = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Label), typeof(FoodJournal.Droid.Renderers.SafeLabelRenderer))]
 namespace FoodJournal.Droid.Renderers
 {
     public class SafeLabelRenderer : LabelRenderer

@@ -7,6 +7,7 @@ using Xamarin.Forms.Platform.Android;
 
 using AView = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ListView), typeof(FoodJournal.Droid.Renderers.SafeListViewRenderer))]
 namespace FoodJournal.Droid.Renderers
 {
     public class SafeListViewRenderer : ListViewRenderer

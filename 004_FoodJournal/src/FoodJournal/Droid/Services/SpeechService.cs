@@ -9,6 +9,7 @@ using FoodJournal.Framework.Logging;
 using Plugin.CurrentActivity;
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(FoodJournal.Droid.Services.SpeechService))]
 namespace FoodJournal.Droid.Services
 {
     /// <summary>

@@ -1,11 +1,11 @@
 using FoodJournal.Interfaces;
-using Xamarin.Forms;
 
 using Android.App;
 using Android.Widget;
 using Android.Views;
 using Android.Util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(FoodJournal.Droid.Services.TextMeasureService))]
 namespace FoodJournal.Droid.Services
 {
 	public class TextMeasureService : ITextMeasureService

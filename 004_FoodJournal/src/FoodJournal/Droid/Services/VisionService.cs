@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(FoodJournal.Droid.Services.VisionService))]
 namespace FoodJournal.Droid.Services
 {
    public class VisionService : IVisionService

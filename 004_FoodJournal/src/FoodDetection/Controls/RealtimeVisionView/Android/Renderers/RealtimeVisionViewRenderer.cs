@@ -3,6 +3,7 @@ using FoodDetection.Droid.Renderers.RealtimeVisionView;
 using FoodJournal.Framework.Logging;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(FoodDetection.Controls.RealtimeVisionView.RealtimeVisionView), typeof(FoodDetection.Controls.RealtimeVisionView.Android.Renderers.RealtimeVisionViewRenderer))]
 namespace FoodDetection.Controls.RealtimeVisionView.Android.Renderers
 {
     /// <summary>
