@@ -1,8 +1,6 @@
-using System.Linq;
 using System.Windows.Input;
 using FoodJournal.Framework.Enums;
-using FoodJournal.Framework.Models;
-using FoodJournal.Framework.Utils;
+using FoodJournal.BL.Utils;
 using FoodJournal.Helpers;
 using FoodJournal.MvvmHelpers;
 using FoodJournal.PageModels.Base;
@@ -128,16 +126,11 @@ namespace FoodJournal.PageModels
             var prof = UserSettings;
             prof.WeightUnit = this.WeightUnit;
             prof.HeightUnit = this.HeightUnit;
-            if (prof.EnergyUnit != this.EnergyUnit)
-            {
-                // As in Settings, the energy goal and the selected total follow the energy unit.
-                var (from, to) = this.EnergyUnit == EnergyUnit.Kj ? (NutritionPoint.Calories, NutritionPoint.KiloJoule) : (NutritionPoint.KiloJoule, NutritionPoint.Calories);
-                foreach (var goal in prof.DailyGoals.Where(g => g.NutritionPoint == from))
-                    (goal.NutritionPoint, goal.Goal) = (to, to == NutritionPoint.KiloJoule ? goal.Goal / Conversion.kCalPerKj : goal.Goal * Conversion.kCalPerKj);
-                if (prof.SelectedNutritionPoint == from)
-                    prof.SelectedNutritionPoint = to;
-            }
+            var energyUnitChanged = prof.EnergyUnit != this.EnergyUnit;
             prof.EnergyUnit = this.EnergyUnit;
+            // As in Settings, the energy goal and the selected total follow the energy unit.
+            if (energyUnitChanged)
+                prof.UpdateEnergyGoals();
             prof.PortionSizeUnit = this.PortionSizeUnit;
 
             UserSettingsRepository.SaveUserSettings();

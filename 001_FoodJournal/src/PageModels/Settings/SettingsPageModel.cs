@@ -845,45 +845,7 @@ namespace FoodJournal.PageModels.Settings
         /// </summary>
         void UpdateEnergyUnits()
         {
-            var goals = UserSettings.DailyGoals;
-            bool toKiloJoules = UserSettings.EnergyUnit == EnergyUnit.Kj;
-
-            // update energy goals units
-            for (int i = 0; i < goals.Count; i++)
-            {
-                if (toKiloJoules)
-                {// Convert Calories to KiloJoules
-                    if (goals[i].NutritionPoint == NutritionPoint.Calories)
-                    {
-                        goals[i].NutritionPoint = NutritionPoint.KiloJoule;
-                        // The goal is stored in kilocalories here, and 0.23900573 is kcal per kJ
-                        // (1 kcal = 4.184 kJ), so dividing converts: a 2000 kcal goal becomes
-                        // about 8368 kJ.
-                        goals[i].Goal = goals[i].Goal / 0.23900573f;
-                    }
-                }
-                else
-                {// Convert KiloJoules to Calories
-                    if (goals[i].NutritionPoint == NutritionPoint.KiloJoule)
-                    {
-                        goals[i].NutritionPoint = NutritionPoint.Calories;
-                        // The reverse of the kilojoule conversion: an 8368 kJ goal times
-                        // 0.23900573 gives back about 2000 kcal. Going back and forth in float can
-                        // drift by a small fraction, so a goal may not return exactly to its old
-                        // value.
-                        goals[i].Goal = goals[i].Goal * 0.23900573f;
-                    }
-                }
-            }
-
-            // The selected daily total must follow the energy unit, or SelectedTotal would point
-            // at a nutrient that is no longer in the list after LoadNutrition and the total would
-            // show nothing.
-            if (toKiloJoules && (UserSettings.SelectedNutritionPoint == NutritionPoint.Calories))
-                UserSettings.SelectedNutritionPoint = NutritionPoint.KiloJoule;
-
-            if (!toKiloJoules && (UserSettings.SelectedNutritionPoint == NutritionPoint.KiloJoule))
-                UserSettings.SelectedNutritionPoint = NutritionPoint.Calories;
+            UserSettings.UpdateEnergyGoals();
 
             // Reload after switching units so the list shows the renamed energy parameter before
             // SelectedTotal is raised again.

@@ -30,6 +30,54 @@ namespace FoodJournal.BL.Utils
 
 
         /// <summary>
+        /// Switches every energy goal between calories and kilojoules to match the unit already
+        /// written to settings.EnergyUnit, and the selected daily total with it. Goals in other
+        /// nutrients are left untouched.
+        /// </summary>
+        public static void UpdateEnergyGoals(this UserSettings settings)
+        {
+            var goals = settings.DailyGoals;
+            bool toKiloJoules = settings.EnergyUnit == EnergyUnit.Kj;
+
+            // update energy goals units
+            for (int i = 0; i < goals.Count; i++)
+            {
+                if (toKiloJoules)
+                {// Convert Calories to KiloJoules
+                    if (goals[i].NutritionPoint == NutritionPoint.Calories)
+                    {
+                        goals[i].NutritionPoint = NutritionPoint.KiloJoule;
+                        // The goal is stored in kilocalories here, and 0.23900573 is kcal per kJ
+                        // (1 kcal = 4.184 kJ), so dividing converts: a 2000 kcal goal becomes
+                        // about 8368 kJ.
+                        goals[i].Goal = goals[i].Goal / 0.23900573f;
+                    }
+                }
+                else
+                {// Convert KiloJoules to Calories
+                    if (goals[i].NutritionPoint == NutritionPoint.KiloJoule)
+                    {
+                        goals[i].NutritionPoint = NutritionPoint.Calories;
+                        // The reverse of the kilojoule conversion: an 8368 kJ goal times
+                        // 0.23900573 gives back about 2000 kcal. Going back and forth in float can
+                        // drift by a small fraction, so a goal may not return exactly to its old
+                        // value.
+                        goals[i].Goal = goals[i].Goal * 0.23900573f;
+                    }
+                }
+            }
+
+            // The selected daily total must follow the energy unit, or SelectedTotal would point
+            // at a nutrient that is no longer in the list after LoadNutrition and the total would
+            // show nothing.
+            if (toKiloJoules && (settings.SelectedNutritionPoint == NutritionPoint.Calories))
+                settings.SelectedNutritionPoint = NutritionPoint.KiloJoule;
+
+            if (!toKiloJoules && (settings.SelectedNutritionPoint == NutritionPoint.KiloJoule))
+                settings.SelectedNutritionPoint = NutritionPoint.Calories;
+        }
+
+        /// <summary>
         /// One checked reminder at 20:00; a new list per read, so edits don't leak into the
         /// default.
         /// </summary>
