@@ -39,6 +39,7 @@ namespace FoodJournal.Tests
                 FoodJournal.Messages.DataMessage.Unsubscribe(previous, FoodJournal.Messages.DataMessage.Message.LoggedInUserChanged);
             StaticSettings.InterfacesRegistered = false;
             AppNavigation.doubleEventSupressor = new FoodJournal.Framework.Utils.DoubleEventSupressor(500);
+            typeof(FoodJournal.PageModels.Base.BasePageModel).GetField("lastPushed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new FoodJournal.Framework.Utils.DoubleEventSupressor(500));
             App = Program.Start(Folder, Server?.BaseAddress ?? "http://127.0.0.1:9", true, false);
             GC.Collect();
             Assert(RunUntil(() => !Program.IsLoading(App), 30), "the app did not leave its loading page\n" + Exceptions);
