@@ -7,6 +7,7 @@ using FoodJournal.Framework.Logging;
 using FoodJournal.Framework.Performance;
 using FoodJournal.Services;
 using Plugin.CurrentActivity;
+using Plugin.Permissions;
 using Xamarin.ANRWatchDog;
 using Xamarin.Forms.Platform.Android;
 
@@ -62,6 +63,16 @@ namespace FoodJournal.Droid
         {
             base.OnActivityResult(requestCode, resultCode, data);
             ActivityResult?.Invoke(this, new ActivityResultEventArgs { requestCode = requestCode, resultCode = resultCode, data = data });
+        }
+
+        /// <summary>
+        /// Hands the answer to a permission request (CameraService asks for the camera and storage) to Plugin.Permissions,
+        /// which completes the request it is waiting on.
+        /// </summary>
+        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
+        {
+            PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }
 
         protected override void OnPause()
