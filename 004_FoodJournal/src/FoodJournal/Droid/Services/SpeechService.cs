@@ -43,7 +43,7 @@ namespace FoodJournal.Droid.Services
                 voiceIntent.PutExtra(RecognizerIntent.ExtraSpeechInputMinimumLengthMillis, 15000);
                 // Only one match is requested, so only the first entry is ever used.
                 voiceIntent.PutExtra(RecognizerIntent.ExtraMaxResults, 1);
-                voiceIntent.PutExtra(RecognizerIntent.ExtraLanguage, Java.Util.Locale.Default);
+                voiceIntent.PutExtra(RecognizerIntent.ExtraLanguage, Java.Util.Locale.Default.ToLanguageTag());
 
                 activity.StartActivityForResult(voiceIntent, VOICE);
             }
@@ -51,6 +51,7 @@ namespace FoodJournal.Droid.Services
             {
                 // With no speech recognizer available, the error is logged and the callback is
                 // never called.
+                activity.ActivityResult -= Activity_ActivityResult;
                 Logger.Warning(ex, nameof(RecognizeOne));
             }
         }

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 [assembly: Xamarin.Forms.Dependency(typeof(FoodJournal.Droid.Services.VisionService))]
@@ -61,8 +62,7 @@ namespace FoodJournal.Droid.Services
             const int TimeoutMS = 3000;
 
             /// <summary>
-            /// A model counts as busy for at most three seconds after starting, so one that never
-            /// reports cannot block the combined result forever.
+            /// A model counts as busy for at most three seconds after starting.
             /// </summary>
             public bool Busy {  get { return DateTime.Now.AddMilliseconds(-TimeoutMS) < starttime; } }
             public DateTime starttime = DateTime.MinValue;
@@ -96,8 +96,7 @@ namespace FoodJournal.Droid.Services
                     var ms = (int)DateTime.Now.Subtract(starttime).TotalMilliseconds;
                     var p = new PredictionData( res, ms );
 
-                    // Clearing the start time before reporting lets the receiver see this model as
-                    // idle when it checks whether all are done.
+                    // Clearing the start time before reporting shows this model as idle.
                     starttime = DateTime.MinValue;
                     ReportResult(p);
                 }
@@ -110,6 +109,8 @@ namespace FoodJournal.Droid.Services
 
         ModelPredictor[] models;
         PredictionData currentresult;
+        readonly object resultlock = new object();
+        int pending;
         Action<IEnumerable<(string label, float prob)>> reportresult;
 
         public void Predict(byte[] bytes, Action<IEnumerable<(string label, float prob)>> reportresult)
@@ -123,6 +124,7 @@ namespace FoodJournal.Droid.Services
 
                 // Results from every model are gathered into a fresh container for each photo.
                 currentresult = new PredictionData( new List<(string Name, float Acc)>(), 0);
+                pending = models.Length;
 
                 Logger.Trace("Debug");
                 float[] bb;
@@ -152,9 +154,9 @@ namespace FoodJournal.Droid.Services
             var intValues = new int[inputSize*inputSize];
             var floatValues = new float[inputSize * inputSize * 3];
 
-            // Only the first 227x227 pixels are converted, so the decoded bitmap is expected to be
-            // at least that size.
-            bitmap.GetPixels(intValues, 0, bitmap.Width, 0, 0, bitmap.Width, bitmap.Height);
+            // The bitmap is scaled to 227x227 first, so a photo of any size fills the buffer exactly.
+            using (var scaled = Bitmap.CreateScaledBitmap(bitmap, inputSize, inputSize, true))
+                scaled.GetPixels(intValues, 0, inputSize, 0, 0, inputSize, inputSize);
             for (var i = 0; i < intValues.Length; ++i)
             {
                 int val = intValues[i];
@@ -172,11 +174,11 @@ namespace FoodJournal.Droid.Services
         {
             try
             {
-                currentresult.Add(result);
+                lock (resultlock)
+                    currentresult.Add(result);
 
-                // Results are returned only once no model is busy; a model that times out is
-                // treated as idle.
-                if (models.All( m => !m.Busy))
+                // Results are returned only once every model has reported for this photo.
+                if (Interlocked.Decrement(ref pending) == 0)
                 {
 
                     Logger.Trace("Return");

@@ -268,6 +268,7 @@ namespace FoodDetection.Droid.Renderers.RealtimeVisionView
             catch (System.Exception e)
             {
                 Logger.Warning(e, "OpenCamera");
+                OpeningCamera = false;
                 IsAvailable = false;
             }
         }
@@ -402,7 +403,7 @@ namespace FoodDetection.Droid.Renderers.RealtimeVisionView
             // Calculates the relative size of the TextureView to the PreviewBuffer size
             var matrix = new Matrix();
             var viewRect = new RectF(0, 0, viewWidth, viewHeight);
-            var bufferRect = new RectF(0, 0, previewBufferSize.Width, previewBufferSize.Height);
+            var bufferRect = new RectF(0, 0, previewBufferSize.Height, previewBufferSize.Width);
 
             float centerX = viewRect.CenterX();
             float centerY = viewRect.CenterY();
@@ -713,6 +714,7 @@ namespace FoodDetection.Droid.Renderers.RealtimeVisionView
 
                     bytes = null;
 
+                    using (sampleFrame)
                     using (MemoryStream outStream = new MemoryStream())
                     {
                         // ToArray still works after Close, since a MemoryStream keeps its buffer.

@@ -101,6 +101,7 @@ namespace FoodDetection.Controls.RealtimeVisionView.Android.Renderers
                     catch (System.Exception e1)
                     {
                         Logger.Warning(e1, "OnElementPropertyChanged");
+                        working = false;
                     }
                 }
             }
