@@ -193,6 +193,7 @@ namespace FoodJournal.Tests
                 Assert.True(TestApp.RunUntil(() => answer != null));
                 Assert.Contains(SurveyAction.Contact, answer.Actions);
                 Assert.Equal("me@mail.example", answer.ContactEmail);
+                view.Survey = null;
             }
         }
 

@@ -4,9 +4,11 @@ using System.Linq;
 using FoodJournal.BL.Monetization;
 using FoodJournal.BL.Store;
 using FoodJournal.BL.UserInteraction;
+using FoodJournal.BL.Utils;
 using FoodJournal.Framework.Enums;
 using FoodJournal.Framework.Models;
 using FoodJournal.Host;
+using FoodJournal.PageModels;
 using Xunit;
 
 namespace FoodJournal.Tests
@@ -79,6 +81,15 @@ namespace FoodJournal.Tests
         }
 
         [Fact]
+        public void TheCurrentMealFollowsTheHourAndTheChosenMeals()
+        {
+            var night = DateTime.Today.AddMinutes(30);
+            Assert.Equal(Period.Snack, UserSettingsUtils.DefaultPeriods.GetCurrentPeriod(night));
+            Assert.Equal(Period.SnackMidnight, UserSettingsUtils.DefaultPeriods.Concat(new[] { Period.SnackMidnight }).ToList().GetCurrentPeriod(night));
+            Assert.Equal(Period.Breakfast, UserSettingsUtils.DefaultPeriods.GetCurrentPeriod(night.AddHours(8)));
+        }
+
+        [Fact]
         public void PricesFallBackFromTheStoreToTheCachedListToTheProductTier()
         {
             using (new TestApp())
@@ -91,6 +102,8 @@ namespace FoodJournal.Tests
                 TestApp.Storage.AppStats.AvailableStoreProducts = new List<StoreProduct> { new StoreProduct(store.Product1, "12,00 €", null, false, null) };
                 Assert.Equal("12,00 €", store.ProductLocalPrice(store.Product1));
                 Assert.Equal((8, 0), (Pricing.FreeDays("subscription_i_q6_f8"), Pricing.FreeDays("premium_p24")));
+                Assert.Equal(("$39.96", "$20", "25¢"), (PaidFoodItemPopupPageModel.PerMonthPrice(StoreInfo.ProductClass.Weekly, "$9.99"),
+                    PaidFoodItemPopupPageModel.PerMonthPrice(StoreInfo.ProductClass.Weekly, "$5"), PaidFoodItemPopupPageModel.PerWeekPrice(StoreInfo.ProductClass.Monthly, "$1.00")));
             }
         }
     }

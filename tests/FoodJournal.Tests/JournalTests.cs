@@ -86,7 +86,7 @@ namespace FoodJournal.Tests
                 TestApp.Run(0.6);
                 tap.Command.Execute(tap.CommandParameter);
                 var meals = app.PageModel<PhoneMealContainerPageModel>();
-                Assert.True(TestApp.RunUntil(() => meals.PeriodViewModels[meals.Position].Date == today.AddDays(-1)));
+                Assert.True(TestApp.RunUntil(() => meals.SwipingEnabled && meals.PeriodViewModels[meals.Position].Date == today.AddDays(-1)));
                 Assert.Equal(Period.Dinner, meals.PeriodViewModels[meals.Position].Period);
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using FoodJournal.BL.Monetization;
 using FoodJournal.BL.Store;
+using FoodJournal.BL.UserInteraction;
 using FoodJournal.Controls.Modal;
 using FoodJournal.Framework;
 using FoodJournal.Framework.Interfaces;
@@ -65,9 +66,11 @@ namespace FoodJournal.Tests
                 Assert.IsType<SearchPageModel>(app.CurrentPage.BindingContext);
                 Assert.False(TestApp.Storage.AppStats.IsPaid);
 
+                InterstitialAdsService.LastShown = DateTime.MinValue;
                 var locked = PickLocked(search, LockResponse.ViewAd);
                 app.PageModel<PhoneMealContainerPageModel>();
                 Assert.True(TestApp.RunUntil(() => meal.OfType<EntryModelFoodItem>().Any(r => r.Caption == locked.Caption)));
+                Assert.DoesNotContain("Interstitial Suppressed True", Milestones());
 
                 (search, meal) = OpenSearch(app);
                 PickLocked(search, LockResponse.Info);

@@ -3,6 +3,7 @@ using System.Linq;
 using FoodJournal.Framework;
 using FoodJournal.Framework.Enums;
 using FoodJournal.Framework.Interfaces;
+using FoodJournal.Framework.Models;
 using FoodJournal.Host;
 using FoodJournal.Messages;
 using FoodJournal.Models;
@@ -15,14 +16,14 @@ namespace FoodJournal.Tests
 {
     public class RecipeTests
     {
-        static RecipeListPageModel OpenList(TestApp app)
+        internal static RecipeListPageModel OpenList(TestApp app)
         {
             app.PageModel<PhoneMealContainerPageModel>();
             return app.OpenMenu<RecipeListPageModel>(5);
         }
 
         // A new recipe from the list's Add: apple and banana, yield 2 servings, not yet saved.
-        static RecipePageModel NewFruitSalad(TestApp app, RecipeListPageModel list)
+        internal static RecipePageModel NewFruitSalad(TestApp app, RecipeListPageModel list)
         {
             TestApp.Run(0.6);
             list.AddEntryCommand.Execute(null);
@@ -40,7 +41,7 @@ namespace FoodJournal.Tests
             return recipe;
         }
 
-        static void Done(TestApp app)
+        internal static void Done(TestApp app)
         {
             TestApp.Run(0.3);
             ((RecipePage)app.CurrentPage).DoneClicked();
@@ -72,6 +73,20 @@ namespace FoodJournal.Tests
                 var row = list.Items.Single();
                 Assert.Equal(("Fruit salad", "2 servings", "170"), (row.Caption, row.Amount, row.OnePropertyAmount));
                 Assert.Empty(TestApp.Storage.GetPeriodEntries(default(DateTime), Period.None));
+            }
+        }
+
+        [Fact]
+        public void AnIngredientWithoutAWeightIsKeptInTheRecipe()
+        {
+            using (var app = new TestApp())
+            {
+                var recipe = NewFruitSalad(app, OpenList(app));
+                var pie = new FoodItem("Pie");
+                pie.ServingSizes.Add("1 slice");
+                recipe.ReverseInit(new Entry(DateTime.Today, Period.None, pie));
+                Assert.Equal(new[] { "Apple, raw", "Banana, raw", "Pie" }, recipe.Recipe.Ingredients.Select(i => i.Text));
+                Assert.Equal("per 2 servings (300 g)", recipe.WeightPerCaption);
             }
         }
 

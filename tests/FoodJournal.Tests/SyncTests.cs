@@ -64,6 +64,7 @@ namespace FoodJournal.Tests
                 Tap(first.OpenMenu<SettingsPageModel>(7).SignInCommand);
                 SignIn(first, first.Folder, "ann@example.com");
                 TodayTests.AddFood(first, Lunch(first), "banana", "Banana, raw");
+                TestApp.Storage.AddEntry(new Entry(DateTime.Today, Period.Dinner, new FoodItem("Pear")));
                 var day = AccountFile(first, "ann@example.com", "Day-" + DateTime.Today.ToString("yyyy-MM-dd"));
                 Uploads(first.App.SendSleep, () => File.Exists(day) && File.ReadAllText(day).Contains("Banana"));
 
@@ -75,6 +76,7 @@ namespace FoodJournal.Tests
                     second.PageModel<PhoneMealContainerPageModel>();
                     var lunch = Lunch(second);
                     Assert.True(TestApp.RunUntil(() => new[] { "Apple, raw", "Banana, raw" }.All(c => lunch.OfType<EntryModelFoodItem>().Any(r => r.Caption == c))), "the entries did not arrive");
+                    Assert.Equal("Pear", TestApp.Storage.GetRecentFoodItems(Period.Dinner).Single().Text);
                     Assert.False(TestApp.Storage.AppStats.IsPremium);
                 }
             }

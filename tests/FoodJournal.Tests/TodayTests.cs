@@ -117,9 +117,10 @@ namespace FoodJournal.Tests
                 Assert.Equal(("1 medium", "95"), (item.SelectedServingSize.Caption, item.FoodItemNutritionsList[0].ValueString));
                 item.SelectServingSizeCommand.Execute(item.ServingSizesList.First(s => s.Caption == "1 cup"));
                 Assert.Equal(("1 cup", "65"), (item.SelectedServingSize.Caption, item.FoodItemNutritionsList[0].ValueString));
+                item.FoodItemNutritionsList[0].Value = 52;
                 item.DoneCommand.Execute(null);
                 app.PageModel<PhoneMealContainerPageModel>();
-                Assert.True(TestApp.RunUntil(() => meal.PeriodNumber == "65" && today.CurrentHeader.DayNumber == "65"));
+                Assert.True(TestApp.RunUntil(() => meal.PeriodNumber == "52" && today.CurrentHeader.DayNumber == "52"));
                 Assert.Equal("1 cup", meal.OfType<EntryModelFoodItem>().Single().Amount);
 
                 TestApp.Run(0.6);

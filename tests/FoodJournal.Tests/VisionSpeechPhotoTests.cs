@@ -9,6 +9,7 @@ using FoodJournal.Framework.Interfaces;
 using FoodJournal.Host;
 using FoodJournal.Models;
 using FoodJournal.PageModels.Photos;
+using FoodJournal.PageModels.Recipes;
 using FoodJournal.PageModels.Today;
 using CameraService = FoodJournal.Services.CameraService;
 using Plugin.Media;
@@ -178,6 +179,42 @@ namespace FoodJournal.Tests
                 app.PageModel<PhoneMealContainerPageModel>();
                 Assert.Empty(Pictures(app, "tempfile_"));
                 Assert.Equal(new[] { photo, first.Substring("tempfile_".Length) }.OrderBy(f => f), Pictures(app, "Entry_").OrderBy(f => f));
+            }
+        }
+
+        [Fact]
+        public void TheRecipePhotoTappedInTheStripIsSavedAsItsPictureAndDeletedFromThePhotoPage()
+        {
+            using (var app = new TestApp())
+            using (new Camera("a bowl of fruit"))
+            {
+                var list = RecipeTests.OpenList(app);
+                RecipeTests.NewFruitSalad(app, list).Name = "Fruit salad";
+                RecipeTests.Done(app);
+                app.PageModel<RecipeListPageModel>();
+                TestApp.Run(0.6);
+                list.EditEntryCommand.Execute(list.Items.Single());
+                var recipe = app.PageModel<RecipePageModel>();
+                recipe.TakePictureCommand.Execute(null);
+                Assert.True(TestApp.RunUntil(() => recipe.RecipePhotos?.Photos?.Count == 1));
+                TestApp.Run(1);
+                recipe.TakePictureCommand.Execute(null);
+                Assert.True(TestApp.RunUntil(() => recipe.RecipePhotos.Photos.Count == 2));
+                var other = recipe.RecipePhotos.Photos.Single(p => !p.IsSelected);
+                recipe.RecipePhotos.PhotoTappedCommand.Execute(other);
+                Assert.True(TestApp.RunUntil(() => IOCContainer.Resolve<IDataRepository>().LoadRecipes().Single().Picture == other.Filename, 3));
+
+                TestApp.Run(0.6);
+                recipe.TapPictureCommand.Execute(null);
+                var page = app.PageModel<PhotoPageModel>();
+                var alerts = FormsPlatform.Alerts.Count;
+                TestApp.Run(0.6);
+                page.DeleteCommand.Execute(null);
+                Assert.True(TestApp.RunUntil(() => FormsPlatform.Alerts.Count > alerts));
+                FormsPlatform.Alerts.Last().SetResult(true);
+                Assert.Same(recipe, app.PageModel<RecipePageModel>());
+                Assert.True(TestApp.RunUntil(() => recipe.RecipePhotos.Photos.Count == 1));
+                Assert.Null(recipe.Recipe.Picture);
             }
         }
 

@@ -174,6 +174,8 @@ namespace FoodJournal.Helpers
             {
 
                realData = data;
+               // Only the handler below follows this list from now on, so later adds are not set up again.
+               data.CollectionChanged -= OnInitialize;
 
                     // The handler below is attached after the triggering change. The items already
                     // present, including the one just added, are therefore copied here once and

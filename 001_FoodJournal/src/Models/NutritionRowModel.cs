@@ -112,7 +112,7 @@ namespace FoodJournal.Models
                 if (System.Nullable.Equals(Value, value)) return;
                 if (IsEnabled)
                 {
-                    if (value != Per100Gram)
+                    if (value != Value)
                     {
                         // Converts back to per 100 g, e.g. 50 for 250 g stores 20; IsEnabled keeps
                         // the divisor above zero.

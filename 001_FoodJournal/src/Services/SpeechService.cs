@@ -35,14 +35,13 @@ namespace FoodJournal.Services
         static bool InHere = false;
         public async Task<bool> RequestSpeechPermissions()
         {
+            if (InHere)
+            {
+                return false;
+            }
+            InHere = true;
             try
             {
-                if (InHere)
-                {
-                    return false;
-                }
-                InHere = true;
-
                 // Android is reported as granted without checking or asking for permission.
                 if (Device.RuntimePlatform == Device.Android)
                 {
@@ -63,9 +62,9 @@ namespace FoodJournal.Services
                     session.RecordEvent("SpeechPermissions.Status", micStatus.ToString());
                 }
 
-                // Restricted counts as allowed, the same as Granted. Any other status, such as
-                // Denied or Unknown, returns false.
-                if (micStatus != PermissionStatus.Restricted && micStatus != PermissionStatus.Granted)
+                // Only Granted allows speech. Any other status, such as Restricted, Denied or
+                // Unknown, returns false.
+                if (micStatus != PermissionStatus.Granted)
                 {
                     return false;
                 }
@@ -73,8 +72,7 @@ namespace FoodJournal.Services
             }
             finally
             {
-                 // The reset runs on every exit, including the early false return and exceptions.
-                 // That early return also clears the flag set by the call still in progress.
+                 // The reset runs on every exit of the call that set the flag, including exceptions.
                  InHere = false;
             }
         }

@@ -300,8 +300,8 @@ namespace FoodJournal.BL
             foreach (Period period in GetDatePeriods(date))
             {
                 var list = GetDayObject(date).GetPeriodOrCreate(period).Entries;
-                // Once b is true, the remaining periods are not passed to UpdateList.
-                b = b || _recentItemData.UpdateList(date, period, list);
+                // Every period is passed to UpdateList, whatever the earlier ones reported.
+                b = _recentItemData.UpdateList(date, period, list) || b;
             }
             // The recent list is saved only if some UpdateList call reported a change.
             if (b)

@@ -153,6 +153,8 @@ namespace FoodJournal.Database.V3
         public HashSet<string> GetUnlockedCommonItems()
         {
             var ret = new HashSet<string>();
+            if (meals == null)
+                return ret;
 
             int UnlockedCommonPerMeal = StaticSettings.UnlockedCommonPerMeal > 0 ? StaticSettings.UnlockedCommonPerMeal : 6000;
             var unlockCount = new Dictionary<string, int>();

@@ -37,7 +37,7 @@ namespace FoodJournal.Database.Vision
 
         public static bool Load()
         {
-            if (instance != null)
+            if (instance != null && instance.IsValid)
                 return true;
             if (!Exists())
                 return false;
@@ -247,9 +247,9 @@ namespace FoodJournal.Database.Vision
                 return ret;
 
             ret = new List<VisionRecord>();
-            // The +1 turns a miss (-1) into 0, which fails the loop test. A match is any line that
-            // starts with the key text.
-            int keystart = vdata.IndexOf("\n" + key) + 1;
+            // The +1 turns a miss (-1) into 0, which fails the loop test. A match is any line whose
+            // first field is the key.
+            int keystart = vdata.IndexOf("\n" + key + FIELDDELIMIT) + 1;
             while (keystart > 10 && ret.Count < MaxRecordsPerLabel)
             {
                 int recordend = vdata.IndexOf(RECORDDELIMIT, keystart);
@@ -258,7 +258,7 @@ namespace FoodJournal.Database.Vision
                 ret.Add(rec);
                 // The search starts at the key's first character, so it finds the next line, not
                 // this one.
-                keystart = vdata.IndexOf("\n" + key, keystart) + 1;
+                keystart = vdata.IndexOf("\n" + key + FIELDDELIMIT, keystart) + 1;
             }
             // Empty results are cached too, so a missing key is not searched again.
             visionrecords.TryAdd(key, ret);

@@ -72,19 +72,20 @@ namespace FoodJournal.Framework.Models
 
             if (value.isdollar)
             {
-                // A two-digit dollar result is shown in cents. For example, "$0.50" times 0.5
-                // gives 25, which becomes "25¢".
-                if (mult.Length == 2)
+                // A two-digit dollar result of a price with cents is shown in cents. For example,
+                // "$0.50" times 0.5 gives 25, which becomes "25¢".
+                if (mult.Length == 2 && value.ToString().Contains("."))
                 {
                     return new Price(mult + "¢");
                 }
             }
 
-            // The result is padded to the original digit count and keeps only its rightmost
-            // digits. A result that grows longer loses its leading digits; for example, "$9.99"
-            // times 2 gives "$9.98".
+            // The result is padded to the original digit count. A result that grows longer puts
+            // its extra leading digits into the first digit group; for example, "$9.99" times 2
+            // gives "$19.98".
+            int extra = Math.Max(0, mult.Length - digits.Length);
             mult = new string(' ', digits.Length) + mult;
-            mult = mult.Substring(mult.Length - digits.Length);
+            mult = mult.Substring(mult.Length - digits.Length - extra);
 
             // isdollar and number are left at their defaults, so the result cannot be scaled
             // again.
@@ -96,7 +97,8 @@ namespace FoodJournal.Framework.Models
             {
                 if (char.IsNumber(value.parts[i][0]))
                 {
-                    string part = mult.Substring(offset, value.parts[i].Length);
+                    int length = value.parts[i].Length + (offset == 0 ? extra : 0);
+                    string part = mult.Substring(offset, length);
                     if (offset == 0)
                     {
                         // The first digit group drops its leading blanks, and becomes "0" if it
@@ -113,7 +115,7 @@ namespace FoodJournal.Framework.Models
                         part = part.Replace(' ', '0');
                     }
                     p.parts[i] = part;
-                    offset += value.parts[i].Length;
+                    offset += length;
                 }
                 else
                 {

@@ -50,7 +50,7 @@ namespace FoodJournal.Framework.Performance
 
         static int ThreadId()
         {
-            if (!threadids.IsValueCreated) threadids.Value = ++threadcount;
+            if (!threadids.IsValueCreated) threadids.Value = Interlocked.Increment(ref threadcount);
             return threadids.Value;
         }
 

@@ -82,6 +82,8 @@ namespace FoodJournal.Controls.Graph {
 					barn.width = bar0.width + (bar1.width - bar0.width) * ct;
 				}
 			}
+			// Columns left from an earlier, wider target are dropped.
+			if (sn.columns.Count > barcount) sn.columns.RemoveRange(barcount, sn.columns.Count - barcount);
 			t = 1-(1-t)*(1-t);
 			// A null goal on either side yields a null result through lifted arithmetic.
 			sn.goal = s0.goal + (s1.goal - s0.goal) * t;

@@ -419,10 +419,10 @@ namespace FoodJournal.Controls.Graph
 
                                     // py is still 0 until a point has been drawn, so the first
                                     // point gets a dashed line out to the right edge instead of a
-                                    // segment.
+                                    // segment; a virtual origin point gets a dashed segment.
                                     if (py <= 0 || first)
                                     {
-                                        d.DrawDashedLine(x, y, middle.Right, y, g.series[j].color);
+                                        d.DrawDashedLine(x, y, py <= 0 ? middle.Right : px, py <= 0 ? y : py, g.series[j].color);
                                         first = false;
                                     }
                                     else

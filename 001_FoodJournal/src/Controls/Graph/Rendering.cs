@@ -39,9 +39,9 @@ namespace FoodJournal.Controls.Graph {
 		double FlingVelocity = 0;
 		int FlingDirection = 0;
 		public void BaseTranslation() {
-			// Commits the current drag offset into the base; translation is not reset here, so the
-			// next Translation set replaces it.
+			// Commits the current drag offset into the base and starts the next drag from zero.
 			basetranslation += translation;
+			translation = 0;
 		}
 		public void Fling(double velocity) {
 			FlingStart = DateTime.Now;

@@ -18,8 +18,10 @@ namespace FoodJournal.Controls.Survey
         {
             var view = (SurveyView)bindable;
             var survey = (SurveyModel)newValue;
-            // A new survey restarts from the root with no selections.
-            view.SelectOptionView(null);
+            // A new survey restarts from the root with no selections, out of any focused input.
+            view.FocusView = null;
+            if (survey != null)
+                view.SelectOptionView(null);
         }
         public SurveyModel Survey
         {

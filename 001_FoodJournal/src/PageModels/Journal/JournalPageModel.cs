@@ -226,9 +226,9 @@ namespace FoodJournal.PageModels.Journal
                 var date = model.Date;
                 var newDate = date.AddDays(-1);
                 var item = LoadDayModel(new JournalDayModel(this, _selectedProperty, newDate));
-                // A failed load adds a null item, because LoadDayModel returns null without
-                // throwing.
-                JournalItems.Add(item);
+                // A failed load adds nothing, because LoadDayModel returns null without throwing.
+                if (item != null)
+                    JournalItems.Add(item);
             }
             catch (Exception e)
             {
@@ -314,10 +314,14 @@ namespace FoodJournal.PageModels.Journal
             IsBusy = true;
 
             // Every shown day is rebuilt with the new nutrient, keeping the same dates in the same
-            // order.
+            // order; a day that fails to load is left out.
             var list = new ObservableList<JournalDayModel>();
             foreach (var model in JournalItems)
-                list.Add(LoadDayModel(new JournalDayModel(this, _selectedProperty, model.Date)));
+            {
+                var item = LoadDayModel(new JournalDayModel(this, _selectedProperty, model.Date));
+                if (item != null)
+                    list.Add(item);
+            }
             
             JournalItems = list;
 

@@ -870,6 +870,7 @@ namespace FoodJournal.PageModels.Recipes
 					photo.IsSelected = (photo == photoButton);
 				}
 				SetPicture(photoButton.Filename, false);
+				StartSave();
 			}
 		}
 
@@ -959,10 +960,9 @@ namespace FoodJournal.PageModels.Recipes
 				float? gram = 0;
 				foreach (IngredientModel model in Ingredients)
 				{
-					// GetWeight(...).Value throws when an ingredient's amount cannot be turned
-					// into grams. The catch below then logs it and skips the rest, including the
-					// save.
-					gram += model.Entry.Item.ServingSizes.GetWeight(model.Entry.TotalAmount).Value;
+					// An ingredient whose amount cannot be turned into grams counts as 0 g, as
+					// in Entry.CalculateWeight.
+					gram += model.Entry.Item.ServingSizes.GetWeight(model.Entry.TotalAmount) ?? 0;
 				}
 				this.Gram = gram;
 

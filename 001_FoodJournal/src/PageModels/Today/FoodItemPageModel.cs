@@ -442,7 +442,7 @@ namespace FoodJournal.PageModels.Today
 		private void OnNutritionPhotoAction(string name)
 		{
 			this.RaisePropertyChanged(nameof(this.HasNutritionImage));
-			this.RaisePropertyChanged(nameof(this.ShowTakePictureButton));
+			this.RaisePropertyChanged(nameof(this.ShowTakeNutritionPhotoButton));
 			this.BindPhotos();
 		}
 

@@ -442,7 +442,7 @@ namespace FoodJournal.PageModels.Today
 				{
 					CurrentHeader.Recalculate();
 					Session.RecordTrace("MealCollection.ViewIsAppearingAsync", $"Periods {Periods.Count}");
-					foreach (var mvm in Periods)
+					foreach (var mvm in Periods.ToList())
 					{
 						await mvm.RefreshDataAsync(true, "Parent.ViewIsAppearing");
 					}

@@ -231,10 +231,10 @@ namespace FoodJournal.PageModels.Today
 		}
 
 		/// <summary>
-		/// Static and shared across all meal models, as in the header: one 50 ms debounce window
-		/// covers every meal, so a request for another meal during that window is dropped.
+		/// Each meal model has its own 50 ms debounce window, so a request for another meal during
+		/// that window still recalculates that meal.
 		/// </summary>
-		static bool recalcpending = false;
+		bool recalcpending = false;
 		async Task StartRecalc()
 		{
 			if (recalcpending)

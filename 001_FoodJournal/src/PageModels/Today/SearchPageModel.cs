@@ -159,10 +159,9 @@ namespace FoodJournal.PageModels.Today
         {
             get
             {
-                Session.RecordEvent("Search.AddNewFoodItem");
-
                 return this.SafePushPageModelCommand<FoodItemPageModel>(() =>
                 {
+                    Session.RecordEvent("Search.AddNewFoodItem");
                     return new TransportEntryModel(new Entry(_date, _period, new FoodItem("")), true, IsPeriodMode);
                 }, true);
             }

@@ -106,7 +106,7 @@ namespace FoodJournal.BL.Monetization
 
         public void Dispose()
         {
-            MessagingCenter.Unsubscribe<StoreInfo>(this, StoreInfo.PremiumChanged);
+            MessagingCenter.Unsubscribe<StoreInfo, bool>(this, StoreInfo.PremiumChanged);
             MessagingCenter.Unsubscribe<InterstitialAdsService>(this, InterstitialAdsService.InterstitialShown);
         }
 

@@ -45,10 +45,10 @@ namespace FoodJournal.BL.Server
                         msg = "PREBOOT:" + msg;
                     }
 
-                    string url = $"https://api.foodsync.example/api/exception/1?AppInstanceID={appInstanceID}&Message={msg}&CaughtIn={caughtIn}&Extra={extra}&InnerException={innerex}&AppName={platform.AppName}&Version={platform.AppVersion}&LastException={lastex}";
-                    // The body carries only the inner exception message. Every other field travels
-                    // in the query string.
-                    string body = JsonConvert.SerializeObject(innerex);
+                    string url = $"https://api.foodsync.example/api/exception/1?AppInstanceID={appInstanceID}&Message={msg}&CaughtIn={WebUtility.UrlEncode(caughtIn)}&Extra={WebUtility.UrlEncode(extra)}&InnerException={WebUtility.UrlEncode(innerex)}&AppName={WebUtility.UrlEncode(platform.AppName)}&Version={WebUtility.UrlEncode(platform.AppVersion)}&LastException={WebUtility.UrlEncode(lastex)}";
+                    // The body carries only the stack trace. Every other field travels in the
+                    // query string.
+                    string body = JsonConvert.SerializeObject(stack);
                     await ServerCall.MakePostRequest(url, body, false, false);
                 }
                 catch (Exception x2)

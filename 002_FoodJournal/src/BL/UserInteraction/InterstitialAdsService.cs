@@ -61,10 +61,11 @@ namespace FoodJournal.BL.UserInteraction
             // Rewarded videos run only for lock response 3.
             if (appStats.CurrentLockResponse !=3) return;
             if (AdvertisementService == null) AdvertisementService = IOCContainer.Resolve<IAdvertisementService>();
+            var previousShown = LastShown;
             LastShown = DateTime.Now;       
             // The second callback preloads the next video; the third still grants the reward after
-            // trying an unlock interstitial.
-            AdvertisementService.ShowRewardedVideo(reward => Reward(), () => AdvertisementService.RequestRewardedVideo(null), () => { ShowInterstitial(true); Reward(); });
+            // trying an unlock interstitial, timed from the ad before this video, which was not shown.
+            AdvertisementService.ShowRewardedVideo(reward => Reward(), () => AdvertisementService.RequestRewardedVideo(null), () => { LastShown = previousShown; ShowInterstitial(true); Reward(); });
            
         }
 

@@ -136,10 +136,11 @@ namespace FoodJournal.BL.Utils
                 {
                     return Period.SnackMidnight;
                 }
-                if (time.Hour < 6 && periodList.Contains(Period.Snack))
-                {
-                    return Period.Snack;
-                }
+            }
+            // Otherwise Snack, when it is enabled.
+            if (time.Hour < 6 && periodList.Contains(Period.Snack))
+            {
+                return Period.Snack;
             }
             // With SnackMorning enabled, Breakfast runs until 10:00 and SnackMorning until 12:00; without it,
             // Breakfast runs until 11:00.
