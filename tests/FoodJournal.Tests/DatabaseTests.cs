@@ -71,7 +71,14 @@ namespace FoodJournal.Tests
                 const string fullOnly = "Cheese, mozzarella, whole milk";
                 Assert.DoesNotContain(Repository.SearchFoodItems(Repository.GetSearchTerms("mozzarella")), h => h.Text == fullOnly);
                 TestApp.Storage.AppStats.IsPremium = true;
+                var served = System.IO.Path.Combine(app.Folder, "server", "db", "fooddb-en.mdb");
+                var good = System.IO.File.ReadAllBytes(served);
+                System.IO.File.WriteAllText(served, "damaged");
                 var download = System.Threading.Tasks.Task.Run(FoodJournal.BL.Database.FoodDatabaseService.DownloadDatabase);
+                Assert.True(TestApp.RunUntil(() => download.IsCompleted) && !download.Result);
+                Assert.Equal(-1, TestApp.Storage.AppStats.InstalledDBVersion);
+                System.IO.File.WriteAllBytes(served, good);
+                download = System.Threading.Tasks.Task.Run(FoodJournal.BL.Database.FoodDatabaseService.DownloadDatabase);
                 Assert.True(TestApp.RunUntil(() => download.IsCompleted) && download.Result);
                 Assert.True(System.IO.File.Exists(full));
                 Assert.True(FoodJournal.Database.V3.FoodDatabase.Instance.IsFullDB);
