@@ -69,6 +69,21 @@ namespace FoodJournal.Tests
             TestApp.Run(0.6);
         }
 
+        /// <summary>
+        /// Opens the main picture on the photo page and deletes it there, confirming the alert.
+        /// </summary>
+        static void DeleteOnPhotoPage(TestApp app, System.Windows.Input.ICommand tapPicture)
+        {
+            TestApp.Run(0.6);
+            tapPicture.Execute(null);
+            var page = app.PageModel<PhotoPageModel>();
+            var alerts = FormsPlatform.Alerts.Count;
+            TestApp.Run(0.6);
+            page.DeleteCommand.Execute(null);
+            Assert.True(TestApp.RunUntil(() => FormsPlatform.Alerts.Count > alerts));
+            FormsPlatform.Alerts.Last().SetResult(true);
+        }
+
         [Fact]
         public void AFrameListsTheFoodsItShowsAndThePickedOneIsAddedToTheMeal()
         {
@@ -164,14 +179,7 @@ namespace FoodJournal.Tests
                 Assert.True(TestApp.RunUntil(() => item.EntryPhotos.Photos.Count == 3));
                 Assert.Equal(page.Filename, item.Entry.Picture);
 
-                TestApp.Run(0.6);
-                item.TapPictureCommand.Execute(null);
-                page = app.PageModel<PhotoPageModel>();
-                var alerts = FormsPlatform.Alerts.Count;
-                TestApp.Run(0.6);
-                page.DeleteCommand.Execute(null);
-                Assert.True(TestApp.RunUntil(() => FormsPlatform.Alerts.Count > alerts));
-                FormsPlatform.Alerts.Last().SetResult(true);
+                DeleteOnPhotoPage(app, item.TapPictureCommand);
                 Assert.Same(item, app.PageModel<FoodItemPageModel>());
                 Assert.True(TestApp.RunUntil(() => item.EntryPhotos.Photos.Count == 2));
                 Assert.Null(item.Entry.Picture);
@@ -204,14 +212,7 @@ namespace FoodJournal.Tests
                 recipe.RecipePhotos.PhotoTappedCommand.Execute(other);
                 Assert.True(TestApp.RunUntil(() => IOCContainer.Resolve<IDataRepository>().LoadRecipes().Single().Picture == other.Filename, 3));
 
-                TestApp.Run(0.6);
-                recipe.TapPictureCommand.Execute(null);
-                var page = app.PageModel<PhotoPageModel>();
-                var alerts = FormsPlatform.Alerts.Count;
-                TestApp.Run(0.6);
-                page.DeleteCommand.Execute(null);
-                Assert.True(TestApp.RunUntil(() => FormsPlatform.Alerts.Count > alerts));
-                FormsPlatform.Alerts.Last().SetResult(true);
+                DeleteOnPhotoPage(app, recipe.TapPictureCommand);
                 Assert.Same(recipe, app.PageModel<RecipePageModel>());
                 Assert.True(TestApp.RunUntil(() => recipe.RecipePhotos.Photos.Count == 1));
                 Assert.Null(recipe.Recipe.Picture);
