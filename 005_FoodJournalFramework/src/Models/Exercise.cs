@@ -1,4 +1,5 @@
 using FoodJournal.Framework.Enums;
+using FoodJournal.Framework.Utils;
 
 namespace FoodJournal.Framework.Models
 {
@@ -49,7 +50,7 @@ namespace FoodJournal.Framework.Models
                 case HeightUnit.FeetAndInches:
                     // Divides by miles per kilometre to get km/h from MPH, so 6 mph gives about
                     // 9.66 km/h.
-                    return MPH / 0.621372760122349f;
+                    return MPH / Conversion.MilePerKilometer;
             }
         }
 
@@ -81,7 +82,7 @@ namespace FoodJournal.Framework.Models
             if (workout.Kph.HasValue)
             {
                 this.KPH = workout.Kph.Value;
-                this.MPH = workout.Kph.Value * 0.621372760122349f;
+                this.MPH = workout.Kph.Value * Conversion.MilePerKilometer;
             }
         }
 

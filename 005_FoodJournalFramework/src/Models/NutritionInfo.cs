@@ -15,7 +15,7 @@ namespace FoodJournal.Framework.Models
         /// <summary>
         /// Kilocalories per kilojoule, so 418.4 kJ is about 100 kcal.
         /// </summary>
-        public const float kCalPerKj = 0.239005736f;
+        public const float kCalPerKj = Conversion.kCalPerKj;
 
         public float? GetValue(NutritionPoint point)
         {

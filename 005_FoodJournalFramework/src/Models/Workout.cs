@@ -31,7 +31,7 @@ namespace FoodJournal.Framework.Models
 		{
 			Date = DateTime.Now.Date;
 			Icon = ExerciseIcon.None;
-			Minutes = 15;
+			Minutes = Exercise.DefaultMinutes;
 			this.Text = Text;
 		}
 
