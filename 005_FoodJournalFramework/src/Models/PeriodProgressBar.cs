@@ -32,7 +32,7 @@ namespace FoodJournal.Framework.Models
             float sum = runpercent + periodpercent;
 
             int item1 = 0, item2 = 0, item3 = 0;
-            bool gap = false; // no gap
+            bool goalExceeded = false;
 
             if (sum <= 1)
             {
@@ -48,7 +48,7 @@ namespace FoodJournal.Framework.Models
                 // and period 0.5 give item2 = 30 and item1 = 70.
                 item2 = (int)((sum - 1) * 100);
                 item1 = 100 - item2;
-                gap = true;
+                goalExceeded = true;
             }
             else if (sum <= 2)
             {
@@ -57,15 +57,15 @@ namespace FoodJournal.Framework.Models
                 item3 = (int)((runpercent - 1) * 100);
                 item2 = (int)(periodpercent * 100);
                 item1 = 100 - item3 - item2;
-                gap = true;
+                goalExceeded = true;
             }
             else
             {
                 item2 = 100; // all
-                gap = true;
+                goalExceeded = true;
             }
 
-            return new Tuple<int, int, int, bool>(item1, item2, item3, gap);
+            return new Tuple<int, int, int, bool>(item1, item2, item3, goalExceeded);
         }
     }
 }
