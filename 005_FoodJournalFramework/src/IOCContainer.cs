@@ -80,8 +80,7 @@ namespace FoodJournal.Framework
         /// </summary>
         private static object ConstructType(Type implementationType)
         {
-            var objectType = implementationType;
-            var ctors = objectType.GetConstructors();
+            var ctors = implementationType.GetConstructors();
             ConstructorInfo ctor = ctors[0];
             var paramsInfo = ctor.GetParameters();
             var parameterCount = paramsInfo.Count();

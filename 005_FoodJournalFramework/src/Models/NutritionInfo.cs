@@ -39,8 +39,7 @@ namespace FoodJournal.Framework.Models
             // Scales a per-100 value to a weight: 250 per 100 at weight 40 gives 100. A missing
             // value or weight gives null.
             float? val = GetValue(point) * weight;
-            float div = 100f;
-            return val / div;
+            return val / 100f;
         }
 
         public void SetValue(NutritionPoint point, float? weight, float? value)

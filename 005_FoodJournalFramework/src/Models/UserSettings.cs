@@ -183,9 +183,7 @@ namespace FoodJournal.Framework.Models
 		/// </summary>
 		public float? GetDailyTarget(NutritionPoint nutritionPoint)
 		{
-			float? goal = DailyGoals.FirstOrDefault(g => g.NutritionPoint == nutritionPoint)?.Goal;
-
-			return goal.HasValue ? goal.Value : default(float?);
+			return DailyGoals.FirstOrDefault(g => g.NutritionPoint == nutritionPoint)?.Goal;
 		}
 
 		/// <summary>
