@@ -241,26 +241,26 @@ namespace FoodJournal.Database.V3
 
             do
             {
-                int minterm = int.MaxValue - 1;
-                int minpos = -1;
+                int minpos = int.MaxValue - 1;
+                int minterm = -1;
 
                 for (int i = 0; i < terms.Length; i++)
                 {
                     if (termpos[i] >= 0 && termpos[i] < pos)
                         termpos[i] = index.IndexOf(terms[i], pos, System.StringComparison.CurrentCultureIgnoreCase);
 
-                    if ((countperterm[i] < maxcountperterm) && (termpos[i] > 0) && (termpos[i] < minterm))
+                    if ((countperterm[i] < maxcountperterm) && (termpos[i] > 0) && (termpos[i] < minpos))
                     {
-                        minpos = i;
-                        minterm = termpos[i];
+                        minterm = i;
+                        minpos = termpos[i];
                     }
                 }
 
-                if (minpos == -1)
+                if (minterm == -1)
                     yield break;
 
-                countperterm[minpos]++;
-                pos = minterm + 1;
+                countperterm[minterm]++;
+                pos = minpos + 1;
 
                 var bfirst = index.LastIndexOf(RECORDDELIMIT, pos) + 1;
                 var bsecond = index.LastIndexOf(FIELDDELIMIT, pos);
