@@ -297,8 +297,7 @@ namespace FoodJournal.Database
                     }
                 }
             }
-            var xml = s.GetXML();
-            return xml;
+            return s.GetXML();
         }
 
         /// <summary>
