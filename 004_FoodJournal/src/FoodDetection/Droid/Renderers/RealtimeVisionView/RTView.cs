@@ -777,10 +777,8 @@ namespace FoodDetection.Droid.Renderers.RealtimeVisionView
                 CaptureRequest.Builder ReadOutRequestBuilder = cameraDevice.CreateCaptureRequest(CameraTemplate.Preview);
                 ReadOutRequestBuilder.AddTarget(singleFrameReader.Surface);
 
-                ImageView iv = null;
-
                 // Now, register the image listener to receive the frame
-                var imageListener = new SingleFrameListener(GetBackgroundThread(), iv, deviceOrientation, FrameAction);
+                var imageListener = new SingleFrameListener(GetBackgroundThread(), null, deviceOrientation, FrameAction);
                 // Registered before the capture, so the frame cannot arrive without a listener.
                 singleFrameReader.SetOnImageAvailableListener(imageListener, GetBackgroundThread());
 
