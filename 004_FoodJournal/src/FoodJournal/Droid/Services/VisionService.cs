@@ -1,6 +1,5 @@
 using Android.Graphics;
 using FoodDetection.Controls.RealtimeVisionView;
-using FoodJournal.Database.Vision;
 using FoodJournal.Framework.Interfaces;
 using FoodJournal.Framework.Logging;
 using Org.Tensorflow.Contrib.Android;
@@ -21,8 +20,6 @@ namespace FoodJournal.Droid.Services
             // Slots are indexed by model position so parallel loads write without contention;
             // failed loads leave nulls that are removed afterwards.
             this.models = new ModelPredictor[models.Count];
-
-            var path = VisionDatabase.GetDBFilename();
 
             // The loop runs over the label count, so labels and models must have matching lengths,
             // one label file per model.
