@@ -74,9 +74,7 @@ namespace FoodJournal.BL
 
         public void SetPeriodTime(DateTime date, Period period, TimeSpan time)
         {
-            var outer = GetDayObject(date);
-            var inner = outer.GetPeriodOrCreate(period);
-            inner.Time = time;
+            GetDayObject(date).GetPeriodOrCreate(period).Time = time;
             SaveDate(date);
         }
 
@@ -296,15 +294,15 @@ namespace FoodJournal.BL
         private void UpdateRecentFoodItems(DateTime date)
         {
             LoadRecentFoodItems();
-            bool b = false;
+            bool changed = false;
             foreach (Period period in GetDatePeriods(date))
             {
                 var list = GetDayObject(date).GetPeriodOrCreate(period).Entries;
                 // Every period is passed to UpdateList, whatever the earlier ones reported.
-                b = _recentItemData.UpdateList(date, period, list) || b;
+                changed = _recentItemData.UpdateList(date, period, list) || changed;
             }
             // The recent list is saved only if some UpdateList call reported a change.
-            if (b)
+            if (changed)
             {
                 _dataRepository.SaveRecentFoodItems(_recentItemData);
             }
@@ -315,8 +313,8 @@ namespace FoodJournal.BL
             LoadRecentFoodItems();
             var list = GetDayObject(date).GetPeriodOrCreate(period).Entries;
 
-            bool b = _recentItemData.UpdateList(date, period, list);
-            if (b)
+            bool changed = _recentItemData.UpdateList(date, period, list);
+            if (changed)
             {
                 _dataRepository.SaveRecentFoodItems(_recentItemData);
             }
