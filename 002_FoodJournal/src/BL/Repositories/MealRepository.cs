@@ -114,10 +114,9 @@ namespace FoodJournal.BL.Repositories {
             if (localStorage.HasDateCached(date)) {
                 return localStorage.GetPeriodEntries(date, period);
             }
-            var task = await Task.Run(() => {
+            return await Task.Run(() => {
                 return localStorage.GetPeriodEntries(date, period);
             });
-            return task;
         }
 
         /// <summary>
