@@ -176,15 +176,15 @@ namespace FoodJournal.BL.Sync
 
                 // combine legacy file containers back into files
                 Session.RecordTrace("Sync.SyncTask", "Expanding legacy containers");
-                foreach (var folder in new DirectoryInfo(datafolder).GetFiles())
+                foreach (var file in new DirectoryInfo(datafolder).GetFiles())
                 {
-                    if (IsContainer(folder.Name))
+                    if (IsContainer(file.Name))
                     {
                         await Task.Delay(TaskDelay); // let other tasks run
                         // Strips the 4-character "data" prefix and the 4-character ".dat" suffix,
                         // so "dataJournal.dat" yields "Journal". Reading it through the local db
                         // expands the container back into files before the folder is listed again.
-                        var cname = folder.Name.Substring(4, folder.Name.Length - 8);
+                        var cname = file.Name.Substring(4, file.Name.Length - 8);
                         localdb.Read(cname);
                     }
                 }
