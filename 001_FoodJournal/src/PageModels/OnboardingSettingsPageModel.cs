@@ -525,7 +525,7 @@ namespace FoodJournal.PageModels
                 }
             }
 
-            public string ValueString1
+            public string Feet
             {
                 get { return feet; }
                 set { feet = value; SetFeetAndInches(); }
