@@ -245,7 +245,7 @@ namespace FoodJournal.PageModels.Exercise
                 // The standard formula takes miles per hour, so kph is converted first; 10 kph
                 // becomes about 6.21 mph. The result marks MET as derived rather than
                 // user-entered.
-                Workout.MET = formula(Workout.Kph.Value * 0.62137276f);
+                Workout.MET = formula(Workout.Kph.Value * Conversion.MilePerKilometer);
                 Workout.METOverriden = false;
                 RaisePropertyChanged(nameof(MET));
                 RaisePropertyChanged(nameof(EnergyPerHourText));
@@ -546,7 +546,7 @@ namespace FoodJournal.PageModels.Exercise
 		{
 			var userSettings = UserSettings;
 			//setting
-			KMToDistanceConversion = userSettings.HeightUnit == HeightUnit.Centimeter ? 1f : 0.62137276f;
+			KMToDistanceConversion = userSettings.HeightUnit == HeightUnit.Centimeter ? 1f : Conversion.MilePerKilometer;
 			DistanceUnit = userSettings.HeightUnit == HeightUnit.Centimeter ? AppResources.HeightUnit_Kilometer : AppResources.HeightUnit_Mile;
 			SpeedUnit = string.Format(AppResources.PerHour, DistanceUnit);
 			EnergyUnit = userSettings.EnergyUnit == FoodJournal.Framework.Enums.EnergyUnit.Kcal ? AppResources.NutritionPoint_Calories : AppResources.EnergyUnit_Kj;

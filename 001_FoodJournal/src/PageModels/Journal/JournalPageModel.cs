@@ -392,7 +392,7 @@ namespace FoodJournal.PageModels.Journal
                             amount = (-workout.Calories).ToUIString();
 
                         if (param == NutritionPoint.KiloJoule)
-                            amount = (-workout.Calories / 0.23900573f).ToUIString();
+                            amount = (-workout.Calories / Conversion.kCalPerKj).ToUIString();
 
                         journalDayModelItem.Entries.Add(new JournalDayPeriodEntryModel
                         {
