@@ -284,9 +284,9 @@ namespace FoodJournal.PageModels.Today
 			}
 			else
 			{
-				SingleIfTotal fat = Storage.GetPeriodPropertyValue(Date, Period, totalProperty);
+				SingleIfTotal periodTotal = Storage.GetPeriodPropertyValue(Date, Period, totalProperty);
 
-				PeriodNumber = fat.ToUIString();
+				PeriodNumber = periodTotal.ToUIString();
 				// The "Total" caption appears only when there is a number to label.
 				PeriodNumberTitle = string.IsNullOrEmpty(PeriodNumber) ? "" : AppResources.Total;
 
@@ -385,9 +385,9 @@ namespace FoodJournal.PageModels.Today
 			}
 			else
 			{
-				SingleIfTotal fat = Storage.GetPeriodPropertyValue(Date, Period, totalProperty);
+				SingleIfTotal periodTotal = Storage.GetPeriodPropertyValue(Date, Period, totalProperty);
 
-				PeriodNumber = fat.ToUIString();
+				PeriodNumber = periodTotal.ToUIString();
 				PeriodNumberTitle = string.IsNullOrEmpty(PeriodNumber) ? "" : AppResources.Total;
 
 				if (entries.Count > 0)
