@@ -425,8 +425,8 @@ namespace FoodJournal.PageModels.Journal
                         var journalDayPeriodEntryModel = new JournalDayPeriodEntryModel();
                         journalDayPeriodEntryModel.Caption = entry.EntryText;
 
-                        var key = param != NutritionPoint.None ? entry.GetPropertyValue(param).ToUIString() : string.Empty;
-                        journalDayPeriodEntryModel.Amount = key;
+                        var amount = param != NutritionPoint.None ? entry.GetPropertyValue(param).ToUIString() : string.Empty;
+                        journalDayPeriodEntryModel.Amount = amount;
 
                         journalDayModelItem.Entries.Add(journalDayPeriodEntryModel);
                     }
