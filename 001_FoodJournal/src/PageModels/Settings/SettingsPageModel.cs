@@ -697,14 +697,14 @@ namespace FoodJournal.PageModels.Settings
         public override void ReverseInit(object returnedData)
         {
             new TypeSwitch(returnedData)
-                        .Case((Tuple<NutritionPoint> action) =>
+                        .Case((Tuple<NutritionPoint> added) =>
                              {
-                                 NutritionPoint value = (returnedData as Tuple<NutritionPoint>).Item1;
+                                 NutritionPoint value = added.Item1;
                                  UserSettings.AddSelectedProperty(value);
 
                                  LoadNutrition();
                              })
-                        .Case((IEnumerable<Period> action) =>
+                        .Case((IEnumerable<Period> meals) =>
                              {
                                  // The returned sequence is cast to List<Period>, so the meal
                                  // picker must hand back a List.
@@ -716,9 +716,9 @@ namespace FoodJournal.PageModels.Settings
 
                                 LoadMeals();
                              })
-                        .Case((ReminderData action) =>
+                        .Case((ReminderData reminder) =>
                              {
-                                 UserSettings.Reminders.Add(returnedData as ReminderData);
+                                 UserSettings.Reminders.Add(reminder);
 
                                  LoadReminders();
                              });
