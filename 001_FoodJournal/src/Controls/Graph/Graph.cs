@@ -189,7 +189,7 @@ namespace FoodJournal.Controls.Graph
 
                 // Example: m 10 and width 360 give min(50, 40) = 40, so columnCount is 360 / 40 +
                 // 1 = 10. The extra column covers the one pushed partly into view by delta.
-                int columnWidth = Math.Min(m * 5, d.GetBounds().w / 9);
+                int columnWidth = Math.Min(m * 5, d.GetBounds().w / MINCOLUMNS);
 
                 var columnCount = d.GetBounds().w / columnWidth + 1;
 
