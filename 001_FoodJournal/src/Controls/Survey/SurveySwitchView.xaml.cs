@@ -116,7 +116,7 @@ namespace FoodJournal.Controls.Survey
         public void OnDepthChanged()
         {
             // Each depth level indents by 15 units, so depth 3 gives a 45-wide indent.
-            IndentBox.WidthRequest = Depth * 15;
+            IndentBox.WidthRequest = Depth * SurveyOptionView.IndentPerLevel;
         }
 
         /// <inheritdoc />
