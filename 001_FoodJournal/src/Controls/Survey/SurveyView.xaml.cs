@@ -324,7 +324,7 @@ namespace FoodJournal.Controls.Survey
                     return contactOptions;
                 }
                 view = new SurveySwitchView { Option = option, Depth = depth, Text = option.Text };
-                ((SurveySwitchView)view).SetBinding(SurveySwitchView.ActionsProperty, new Binding(nameof(Actions)));
+                view.SetBinding(SurveySwitchView.ActionsProperty, new Binding(nameof(Actions)));
             }
             else
             {
