@@ -24,7 +24,7 @@ namespace FoodJournal.Controls.Containers
 
             // A single editor instance is reused; its events are routed to the same handlers as
             // the ordinary cells.
-            editorcell = (ServingSizeEditorCell)Activator.CreateInstance(typeof(ServingSizeEditorCell));
+            editorcell = new ServingSizeEditorCell();
             editorcell.Removed += ItemsContainer_Removed;
             editorcell.PrimaryEventRaised += ItemsContainer_PrimaryEventRaised;
             editorcell.SecondaryEventRaised += ItemsContainer_SecondaryEventRaised;
