@@ -41,15 +41,15 @@ namespace FoodJournal.Controls.Containers
         {
             // Assumes every added view is a read-only cell with a serving-size model; anything
             // else throws here.
-            var firstcell = view as ServingSizeReadOnlyCell;
-            var firstmodel = firstcell.BindingContext as ServingSizeModel;
+            var cell = view as ServingSizeReadOnlyCell;
+            var model = cell.BindingContext as ServingSizeModel;
 
-            if (firstmodel.IsEditMode)
+            if (model.IsEditMode)
             {
                 view.IsVisible = false;
-                editorcell.BindingContext = firstmodel;
+                editorcell.BindingContext = model;
                 Views.Add(editorcell);
-                activeeditormodel = firstmodel;
+                activeeditormodel = model;
             }
         }
 
