@@ -443,8 +443,4 @@ namespace FoodJournal
                 OnNavigated?.Invoke(true,IsSplit);
         }
     }
-
-    class Dictionary<T1, T2, T3>
-    {
-    }
 }
