@@ -370,8 +370,8 @@ namespace FoodJournal
             }
             else
             {
-                Page pagemodel = FreshPageModelResolver.ResolvePageModel(menuitem.PageModelType, null);
-                NavigationPage nav = new SafeNavigationContainer(pagemodel);
+                Page page = FreshPageModelResolver.ResolvePageModel(menuitem.PageModelType, null);
+                NavigationPage nav = new SafeNavigationContainer(page);
                 nav.Title = menuitem.Caption;
                 nav.BarBackgroundColor = Color.White;
                 navpage = nav;
