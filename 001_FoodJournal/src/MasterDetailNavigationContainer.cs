@@ -195,9 +195,7 @@ namespace FoodJournal
 
         protected override Page CreateContainerPage(Page page)
         {
-            var p = base.CreateContainerPage(page);
-            var showTButton = this.ShouldShowToolbarButton();
-            return p;
+            return base.CreateContainerPage(page);
         }
     }
 }
