@@ -214,7 +214,7 @@ namespace FoodJournal.Services
                 {
                     // An expired PIN triggers a new PIN request before the user is told. The
                     // result of that request is not checked.
-                    var pinResult = await SignInService.RequestLoginPin();
+                    await SignInService.RequestLoginPin();
                     action.Complete(OnFailure);
                     Device.BeginInvokeOnMainThread(async () =>
                     {
