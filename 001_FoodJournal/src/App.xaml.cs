@@ -302,7 +302,7 @@ namespace FoodJournal
             // A goal of zero comes from settings saved before goals existed. An older free-text
             // goal description is kept as an Other goal, and otherwise the text is localized from
             // the current goal value.
-            if (userSettings.OnboardingGoal == 0)  //Old setting, there was no goal
+            if (userSettings.OnboardingGoal == OnboardingGoal.NotOffered)  //Old setting, there was no goal
             {
                 // Units are reset only for older users who were never asked about reminders.
                 if (!userSettings.IsRemindersRequested) SetDefaultUnits(userSettings);
