@@ -392,7 +392,7 @@ namespace FoodJournal.PageModels.Journal
                             amount = (-workout.Calories).ToUIString();
 
                         if (param == NutritionPoint.KiloJoule)
-                            amount = (-workout.Calories / 0.23900573f).ToUIString();
+                            amount = (-workout.Calories / Conversion.kCalPerKj).ToUIString();
 
                         journalDayModelItem.Entries.Add(new JournalDayPeriodEntryModel
                         {
@@ -425,8 +425,8 @@ namespace FoodJournal.PageModels.Journal
                         var journalDayPeriodEntryModel = new JournalDayPeriodEntryModel();
                         journalDayPeriodEntryModel.Caption = entry.EntryText;
 
-                        var key = param != NutritionPoint.None ? entry.GetPropertyValue(param).ToUIString() : string.Empty;
-                        journalDayPeriodEntryModel.Amount = key;
+                        var amount = param != NutritionPoint.None ? entry.GetPropertyValue(param).ToUIString() : string.Empty;
+                        journalDayPeriodEntryModel.Amount = amount;
 
                         journalDayModelItem.Entries.Add(journalDayPeriodEntryModel);
                     }
