@@ -1,0 +1,7 @@
+namespace FoodJournal.Controls.Containers
+{
+    public interface IAnimatingView
+    {
+        double GetTargetHeight(double width);
+    }
+}

@@ -1,0 +1,8 @@
+namespace FoodJournal.Controls
+{
+    public enum FloatingActionButtonSize
+    {
+        Normal,
+        Mini
+    }
+}

@@ -1,0 +1,7 @@
+namespace FoodJournal.Interfaces
+{
+    public interface IBaseCommand : System.Windows.Input.ICommand
+    {
+        void RaiseCanExecuteChanged();
+    }
+}
