@@ -155,7 +155,7 @@ namespace FoodJournal.BL
                 {
                     // Converts workout kilocalories to kilojoules by dividing by kcal per kJ. For
                     // example, a 100 kcal workout subtracts about 418.4 kJ.
-                    value += -entry.Calories / 0.23900573614609502f;
+                    value += -entry.Calories / Conversion.kCalPerKj;
                 }
             }
 
@@ -182,7 +182,7 @@ namespace FoodJournal.BL
                 {
                     foreach (var entry in GetDateWorkouts(date))
                     {
-                        value += -entry.Calories / 0.23900573614609502f;
+                        value += -entry.Calories / Conversion.kCalPerKj;
                     }
                 }
             }

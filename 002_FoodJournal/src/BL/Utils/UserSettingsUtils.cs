@@ -50,7 +50,7 @@ namespace FoodJournal.BL.Utils
                         // The goal is stored in kilocalories here, and 0.23900573 is kcal per kJ
                         // (1 kcal = 4.184 kJ), so dividing converts: a 2000 kcal goal becomes
                         // about 8368 kJ.
-                        goals[i].Goal = goals[i].Goal / 0.23900573f;
+                        goals[i].Goal = goals[i].Goal / Conversion.kCalPerKj;
                     }
                 }
                 else
@@ -62,7 +62,7 @@ namespace FoodJournal.BL.Utils
                         // 0.23900573 gives back about 2000 kcal. Going back and forth in float can
                         // drift by a small fraction, so a goal may not return exactly to its old
                         // value.
-                        goals[i].Goal = goals[i].Goal * 0.23900573f;
+                        goals[i].Goal = goals[i].Goal * Conversion.kCalPerKj;
                     }
                 }
             }
